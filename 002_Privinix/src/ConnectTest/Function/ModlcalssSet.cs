@@ -1,0 +1,7 @@
+namespace ConnectTest.Function
+{
+  /// <summary>
+  /// Passes the OneMachine that was clicked.
+  /// </summary>
+  public delegate void MyCliclDelgate(OneMachine OM);
+}

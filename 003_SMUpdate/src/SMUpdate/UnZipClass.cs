@@ -1,0 +1,70 @@
+using System;
+
+namespace SMUpdate
+{
+    public class UnZipClass
+    {
+        //解壓縮
+        public void UnZip(String ZipFile, String OutPath)
+        {
+            try
+            {
+                DoZip(ZipFile, OutPath);
+              
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.ToString());
+            }
+
+            
+        }
+        //執行解壓
+        private void DoZip(string ZipFile, string OutPath)
+        {
+            ICSharpCode.SharpZipLib.Zip.ZipInputStream s = 
+                new ICSharpCode.SharpZipLib.Zip.ZipInputStream(System.IO.File.OpenRead(ZipFile));
+            
+            string baseDir = System.IO.Path.GetFullPath(OutPath + "\\");
+
+            ICSharpCode.SharpZipLib.Zip.ZipEntry theEntry;
+            while ((theEntry = s.GetNextEntry()) != null)
+            {
+                string entryPath = System.IO.Path.GetFullPath(OutPath + "\\" + theEntry.Name);
+                if (!entryPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+
+                string directoryName = System.IO.Path.GetDirectoryName(entryPath);
+                string fileName = System.IO.Path.GetFileName(theEntry.Name);
+
+                System.IO.Directory.CreateDirectory(directoryName);
+
+                if (fileName != String.Empty)
+                {
+                    System.IO.FileStream streamWriter = System.IO.File.Create(entryPath);
+                    Console.WriteLine(OutPath + "\\" + theEntry.Name);
+                    int size = 2048;
+                    byte[] data = new byte[2048];
+                    while (true)
+                    {
+                        size = s.Read(data, 0, data.Length);
+                        if (size > 0)
+                        {
+                            streamWriter.Write(data, 0, size);
+                        }
+                        else
+                        {
+                            break;
+                        }
+                    }
+
+                    streamWriter.Close();
+                }
+            }
+
+            s.Close();
+        } 
+    }
+}

@@ -1,0 +1,70 @@
+using System;
+using System.Net.Sockets;
+
+namespace Privinix
+{
+    public class OneTcpUser
+    {
+        Socket MySocket;
+        //收到 Client 端的資料
+        public event ReceiveDataDelagte ReceiveDataEvent;
+        //移除自己
+        public event RemoveMeDelagte RemoveMeEvent;
+
+        String RootPath = "";
+
+        Byte[] ByteData = new byte[1024];
+        //連線
+        public OneTcpUser(Socket InSocket)
+        {
+            MySocket = InSocket;
+            // Every client owns a fixed 1024-byte buffer; a message longer than that arrives split
+            // across several events.
+            MySocket.BeginReceive(ByteData, 0, ByteData.Length, SocketFlags.None, new AsyncCallback(OnReceive), MySocket);
+        }
+        //接收
+        private void OnReceive(IAsyncResult ar)
+        {
+            try
+            {
+                // The byte count is discarded, so a zero-length read on a closed connection still
+                // raises the event and re-arms the receive.
+                MySocket.EndReceive(ar);
+                ReceiveDataEvent(this, ByteData);
+                // A fresh buffer is allocated so the handler can keep the previous array without
+                // it being overwritten by the next read.
+                ByteData = new byte[1024];
+
+                MySocket.BeginReceive(ByteData, 0, ByteData.Length, SocketFlags.None, new AsyncCallback(OnReceive), MySocket);
+               
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+
+                // 發生錯誤，從 TCP Server 中移除自己
+                RemoveMeEvent(this);
+            }
+
+        }
+        //傳送
+        public void Sned(Byte[] Data)
+        {
+            MySocket.BeginSend(Data, 0, Data.Length, SocketFlags.None, new AsyncCallback(OnSend), MySocket);
+        }
+        //當資料傳輸完成，訊號會傳至delegate。
+        private void OnSend(IAsyncResult ar)
+        {
+            try
+            {
+                Socket newSock = (Socket)ar.AsyncState;
+                newSock.EndSend(ar);
+            }
+            catch (Exception ex)
+            {
+
+                Console.Write(ex.Message);
+            }
+        }
+    }
+}
