@@ -359,7 +359,7 @@ namespace SolarUI
 		/// </summary>
 		private string ReadMix()
 		{
-			string FileName = @"\config.set";
+			string FileName = @"\Config.set";
 			string[] lines;
 			string str = "";
 			if (File.Exists(Application.StartupPath + FileName))

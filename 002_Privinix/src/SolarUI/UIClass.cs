@@ -28,7 +28,7 @@ namespace SolarUI
         /// <summary>
         /// Called when the panel is closed, with the value 2.
         /// </summary>
-        public Privinix.ChangMachineCount ChangMachineCount;
+        public ChangMachineCount ChangMachineCount;
 
 
         public void Init()
@@ -236,7 +236,7 @@ namespace SolarUI
         public bool IsShow = true;
         public TextBox TextBox2;
         public Button Button1;
-        public Privinix.ChangMachineCount ChangMachineCount;
+        public ChangMachineCount ChangMachineCount;
 
 
         public void Init()

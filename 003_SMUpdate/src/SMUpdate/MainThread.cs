@@ -81,7 +81,7 @@ namespace SMUpdate
             else if (Arg[0].ToLower().Equals("install"))
             {
                 DebugLog("安裝ervice");
-                if (ServiceSetupAndControl.InstallService(StartPath + "SMUpdate.exe", "SMUpdate"))
+                if (ServiceSetupAndControl.InstallService(StartPath + "SMUpdate.exe", "SMUpdate", new string[0]))
                 {
                     DebugLog("安裝ervice 成功");
                 }
@@ -96,7 +96,7 @@ namespace SMUpdate
             else if (Arg[0].ToLower().Equals("uninstall"))
             {
                 DebugLog("卸載service");
-                if (ServiceSetupAndControl.UnInstallService(StartPath + "SMUpdate.exe", "SMUpdate"))
+                if (ServiceSetupAndControl.UnInstallService(StartPath + "SMUpdate.exe", "SMUpdate", new string[0]))
                 {
                     DebugLog("卸載service 成功");
                 }
@@ -206,7 +206,7 @@ namespace SMUpdate
                     case 0:
 
 
-                        if (!FileTool.CheckFileExits(StartPath + "Database\\CloudData.mdb"))
+                        if (!FileTool.CheckFileExits(StartPath + "DataBase\\CloudData.mdb"))
                         {
                             CloudDataDownloadHelper.init(CheckVersionUrl + "/CloudData.zip", StartPath + "CloudData.mdb");
                             Step = 40;
@@ -264,7 +264,7 @@ namespace SMUpdate
                         break;
                     case 20:
                         Thread.Sleep(1000);
-                        if (MyDownloadHelper.Status == DownloadHelper.DownloadStatus.Ready)
+                        if (MyDownloadHelper.Status == DownloadHelper.DownloadStatus.Init)
                         {
                             MyDownloadHelper.StartDownload();
                         }
@@ -515,7 +515,7 @@ namespace SMUpdate
                             break;
                     case 40:
                         Thread.Sleep(1000);
-                        if (CloudDataDownloadHelper.Status == DownloadHelper.DownloadStatus.Ready)
+                        if (CloudDataDownloadHelper.Status == DownloadHelper.DownloadStatus.Init)
                         {
                             CloudDataDownloadHelper.StartDownload();
                         }
@@ -538,7 +538,7 @@ namespace SMUpdate
                         break;
                     case 41:
 
-                        if (FileTool.CopyFile(StartPath + "CloudData.mdb", StartPath + "Database\\CloudData.mdb"))
+                        if (FileTool.CopyFile(StartPath + "CloudData.mdb", StartPath + "DataBase\\CloudData.mdb"))
                             DebugLog("CloudData.mdb 複製成功");
                         else
                             DebugLog("CloudData.mdb 複製失敗!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!");
