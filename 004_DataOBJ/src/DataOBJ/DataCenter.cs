@@ -257,7 +257,7 @@ namespace DataOBJ
                 String fileLocation = ami.Location;
                 // Gives the folder of the executing assembly without a trailing backslash, or an
                 // empty string on failure, which makes the database path relative.
-                PrePath = fileLocation.Substring(0, fileLocation.LastIndexOf('\\'));
+                PrePath = System.IO.Path.GetDirectoryName(fileLocation);
             }
             catch
             {

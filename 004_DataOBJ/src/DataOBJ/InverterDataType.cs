@@ -1,5 +1,4 @@
 using System.Data.OleDb;
-using zalvetorConn;
 /// <summary>
 /// Inverter裝置資料型態
 /// </summary>

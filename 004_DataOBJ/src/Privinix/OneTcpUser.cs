@@ -27,9 +27,13 @@ namespace Privinix
         {
             try
             {
-                // The byte count is discarded, so a zero-length read on a closed connection still
-                // raises the event and re-arms the receive.
-                MySocket.EndReceive(ar);
+                // A zero-length read means the client closed: it is removed, not read again.
+                if (MySocket.EndReceive(ar) == 0)
+                {
+                    MySocket.Close();
+                    RemoveMeEvent(this);
+                    return;
+                }
                 ReceiveDataEvent(this, ByteData);
                 // A fresh buffer is allocated so the handler can keep the previous array without
                 // it being overwritten by the next read.

@@ -2862,7 +2862,7 @@ namespace SolarMonConsole
             try {
                 Assembly currentAssembly = Assembly.GetExecutingAssembly();
                 string thePath = currentAssembly.Location;                                      
-                szPath = thePath.Substring(0, thePath.LastIndexOf('\\'));
+                szPath = Path.GetDirectoryName(thePath);
             }
             catch {
                 if(!ISService)

@@ -2,8 +2,9 @@ using System;
 using System.Text;
 using System.Threading;
 using Privinix;
+using SolarMonConsole;
 
-namespace SolarMonConsole
+namespace SocketServer
 {
     class SocketServer
     {

@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 
-namespace SolarMonConsole
+namespace WebService
 {
     public class WebServer
     {
@@ -136,7 +136,7 @@ namespace SolarMonConsole
                 string path = asm.Location;
                 // The directory of the running assembly, without the trailing backslash; empty if
                 // the lookup fails.
-                preFixPath = path.Substring(0, path.LastIndexOf('\\'));
+                preFixPath = Path.GetDirectoryName(path);
             }
             catch { }
             return preFixPath;

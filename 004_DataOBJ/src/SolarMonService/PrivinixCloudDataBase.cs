@@ -12,7 +12,7 @@ namespace SolarMonService
     /// Buffers one inverter's readings, writes each sample to InverterData and rolls the running
     /// sums into an hourly row in InverterDataH.
     /// </summary>
-    public class PrivinixCloudDataBase
+    class PrivinixCloudDataBase
     {
 
         InverterDataType DataCenter;

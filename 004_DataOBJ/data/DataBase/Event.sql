@@ -1,0 +1,1 @@
+CREATE TABLE AllEvent (Date TEXT, EventType TEXT, MachineName TEXT, EventIndex TEXT);

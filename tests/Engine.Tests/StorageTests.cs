@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using DataOBJ;
+using Mono.Data.Sqlite;
+using Xunit;
+
+namespace Engine.Tests
+{
+    public class StorageTests
+    {
+        internal static readonly string Here = AppDomain.CurrentDomain.BaseDirectory;
+        internal static readonly string Install = Path.Combine(Here, "..", "SolarMon");
+
+        // The engine's databases beside the test assembly, fresh from the shipped templates.
+        internal static void FreshDataBase()
+        {
+            string Dir = Path.Combine(Here, "DataBase");
+            if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
+            Directory.CreateDirectory(Dir);
+            foreach (string Name in new[] { "BaseData.mdb", "Event.mdb" })
+                File.Copy(Path.Combine(Install, "DataBase", Name), Path.Combine(Dir, Name));
+        }
+
+        internal static string Query(string File, string Sql)
+        {
+            using (SqliteConnection Conn = new SqliteConnection("Data Source=" + File))
+            {
+                Conn.Open();
+                return Convert.ToString(new SqliteCommand(Sql, Conn).ExecuteScalar(), System.Globalization.CultureInfo.InvariantCulture);
+            }
+        }
+
+        [Fact]
+        public void InverterReadingsAreStoredScaledWithFiveMinuteAverageAndEvents()
+        {
+            FreshDataBase();
+            InverterDataType Inverter = new InverterDataType(0, 0);
+            float[] Raw = new float[34];
+            Raw[0] = 300; Raw[6] = 600; Raw[11] = 250; Raw[17] = 1; Raw[18] = 100;
+            Inverter.ReceiveToData(Raw);
+            Inverter.AddToBank(new DateTime(2026, 1, 2, 10, 3, 0));
+            Raw[0] = 500;
+            Inverter.ReceiveToData(Raw);
+            Inverter.AddToBank(new DateTime(2026, 1, 2, 10, 4, 50));
+            Inverter.AddToBank(new DateTime(2026, 1, 2, 10, 5, 0));
+            Inverter.AddEventToBank("Status", "Inv1", 100, "H");
+
+            string Db = Path.Combine(Here, "DataBase", "Machine0.mdb");
+            Assert.Equal("3", Query(Db, "select count(*) from Machine0"));
+            Assert.Equal("60", Query(Db, "select ACFrequency from Machine0 limit 1"));
+            Assert.Equal("65636", Query(Db, "select TotalOutputPower from Machine0 limit 1"));
+            // The 10:05 row averages 10:00-10:04 only.
+            Assert.Equal("2026/01/02 10:00:00", Query(Db, "select Date from Machine0M"));
+            Assert.Equal("4", Query(Db, "select OutputPower from Machine0M"));
+            Assert.Equal("100,H", Query(Path.Combine(Here, "DataBase", "Event.mdb"), "select EventIndex from AllEvent where MachineName = 'Inv1'"));
+        }
+    }
+}
