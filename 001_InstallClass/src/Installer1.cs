@@ -146,7 +146,7 @@ namespace InstallClass
             try
             {
                 // Only the first process named SolarUI is closed.
-                Process[] myproc = Process.GetProcessesByName("SolarUI");
+                Process[] myproc = ProcessNames.ByName("SolarUI");
                 if (myproc.Length > 0)
                 {
                     Process tt = myproc[0];
@@ -225,8 +225,8 @@ namespace InstallClass
         {
             // Path of this installer assembly; the client executable is expected in the same
             // folder.
-            string targetPath = Context.Parameters["assemblypath"];
-            string path = targetPath.Substring(0, targetPath.LastIndexOf('\\'));
+            string targetPath = Context != null ? Context.Parameters["assemblypath"] : GetType().Assembly.Location;
+            string path = Path.GetDirectoryName(targetPath);
             RegistryKey aa = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run",true);
             // Starts the client at logon for all users and gives uninstall the install folder.
             aa.SetValue("SolarMon", path + @"\SolarUI.exe");
