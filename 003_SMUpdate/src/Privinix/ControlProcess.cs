@@ -68,7 +68,7 @@ namespace Privinix
          
             for (int i = 0; i < AllProcess.Length; i++)
             {
-                if (AllProcess[i].ProcessName.Equals(Name))
+                if (ProcessNames.Of(AllProcess[i]).Equals(Name))
                 {
                     MyProcess = AllProcess[i];
                     

@@ -35,7 +35,7 @@ namespace SMUpdate
         {
         
             OutZipPathName = StartPath + "Privinix.upf";
-            CheckVersionUrl = "http://updates.example/solarupdate";
+            CheckVersionUrl = Properties.Settings.Default.UpdateUrl;
 
             NowVersion = FileTool.ReadFile(StartPath + "Version.imy");
             UnZipPath = StartPath + "Update" ;
@@ -175,7 +175,7 @@ namespace SMUpdate
                                
                                Thread.Sleep(1000);
                                       string TopPath2 = Directory.GetParent(Path.GetDirectoryName(StartPath)).FullName;
-                                if (ControlProcess.StartProcess(TopPath2+"\\SMUpdate.exe") )
+                                if (ControlProcess.StartProcess(Path.Combine(TopPath2, "SMUpdate.exe")) )
                                 {
                                     DebugLog("啟動Update 成功，三秒後程式結束");
                                     Thread.Sleep(3000);
@@ -384,7 +384,7 @@ namespace SMUpdate
                         if (FileTool.CheckFileExits(UnZipPath + "\\SMUpdate.exe"))
                         {
                             DebugLog("偵測需要更新 執行更新軟體");
-                            string resul =  ControlProcess.StartProcess(UnZipPath + "\\SMUpdate.exe","pid"+Process.GetCurrentProcess().Id.ToString());
+                            string resul =  ControlProcess.StartProcess(Path.Combine(UnZipPath, "SMUpdate.exe"),"pid"+Process.GetCurrentProcess().Id.ToString());
                             if (resul.Equals("OK"))
                             {
                                 DebugLog("啟動外部UPDATE成功");
