@@ -2,14 +2,14 @@ using System;
 using System.IO;
 using DataOBJ;
 using Mono.Data.Sqlite;
+using Tests;
 using Xunit;
 
 namespace Engine.Tests
 {
     public class StorageTests
     {
-        internal static readonly string Here = AppDomain.CurrentDomain.BaseDirectory;
-        internal static readonly string Install = Path.Combine(Here, "..", "SolarMon");
+        static readonly string Here = Programs.Here;
 
         // The engine's databases beside the test assembly, fresh from the shipped templates.
         internal static void FreshDataBase()
@@ -18,7 +18,7 @@ namespace Engine.Tests
             if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
             Directory.CreateDirectory(Dir);
             foreach (string Name in new[] { "BaseData.mdb", "Event.mdb" })
-                File.Copy(Path.Combine(Install, "DataBase", Name), Path.Combine(Dir, Name));
+                File.Copy(Path.Combine(Programs.Install, "DataBase", Name), Path.Combine(Dir, Name));
         }
 
         internal static string Query(string File, string Sql)
