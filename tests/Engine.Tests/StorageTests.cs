@@ -54,5 +54,28 @@ namespace Engine.Tests
             Assert.Equal("4", Query(Db, "select OutputPower from Machine0M"));
             Assert.Equal("100,H", Query(Path.Combine(Here, "DataBase", "Event.mdb"), "select EventIndex from AllEvent where MachineName = 'Inv1'"));
         }
+
+        [Fact]
+        public void RetentionDropsOldRowsAndReduceTrimsAndCompactsTheFile()
+        {
+            FreshDataBase();
+            InverterDataType Inverter = new InverterDataType(0, 0);
+            float[] Raw = new float[34];
+            Raw[0] = 100;
+            Inverter.ReceiveToData(Raw);
+            DateTime Today = DateTime.Today.AddHours(12);
+            foreach (int DaysAgo in new[] { 90, 70, 40, 10, 0 })
+                Inverter.AddToBank(Today.AddDays(-DaysAgo).AddSeconds(1));
+            string Db = Path.Combine(Here, "DataBase", "Machine0.mdb");
+
+            Inverter.ClearDBData("60");
+            Assert.Equal("3", Query(Db, "select count(*) from Machine0"));
+
+            // The oldest day is 40 days ago: rows before one month after it go.
+            Inverter.ReduseDBData(Db);
+            Assert.Equal("2", Query(Db, "select count(*) from Machine0"));
+            Assert.False(File.Exists(Path.Combine(Here, "DataBase", "TEMP.mdb")));
+            Assert.Equal("0", Query(Db, "select freelist_count from pragma_freelist_count"));
+        }
     }
 }

@@ -237,7 +237,7 @@ namespace DataOBJ
                 string strDatabaseFileNameComing = fileName;    // 压缩前数据库文件名
                 // The temporary file sits beside the source and is named TEMP.mdb. CompactDatabase
                 // fails if it already exists, for example left over from an earlier failed run.
-                string strDatabaseFileNameGo = strDatabaseFileNameComing.Substring(0 , fileName.LastIndexOf("\\") + 1) + "TEMP.mdb";  // 压缩时产生的临时数据库文件名
+                string strDatabaseFileNameGo = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(fileName), "TEMP.mdb");  // 压缩时产生的临时数据库文件名
                 JRO.JetEngine jro = new JRO.JetEngineClass();
                 jro.CompactDatabase(string.Format(strConnStr, strDatabaseFileNameComing), string.Format(strConnStr, strDatabaseFileNameGo));                
                 // The original is deleted before the rename, so a failure between these two steps

@@ -281,8 +281,11 @@ namespace DataOBJ
             //處理正常Data
             string SqlString = "";
             // The comparison is on text. Zero-padded yyyy/MM/dd sorts the same as the date, so "<"
-            // keeps whole days and the cutoff day itself survives. This statement uses conn as it
-            // stands, and this method does not open it.
+            // keeps whole days and the cutoff day itself survives. conn is opened here if closed.
+            if (conn.State == System.Data.ConnectionState.Closed)
+            {
+                conn.Open();
+            }
             SqlString = "Delete From " + MyTableName + " Where Format(date, 'yyyy/MM/dd')<'" + deleteDate.ToString("yyyy/MM/dd") + "'";
             OleDbCommand Comm = new OleDbCommand(SqlString, conn);
             int R = Comm.ExecuteNonQuery();

@@ -75,8 +75,11 @@ namespace DataOBJ
             string SqlCmdstr = "";
             try
             {
-                // ExecuteNonQuery needs conn to be open already; this method never opens it, only
-                // closes it.
+                // conn is opened here if closed, and closed again below.
+                if (conn.State == ConnectionState.Closed)
+                {
+                    conn.Open();
+                }
                 SqlCmdstr = "Delete From " + MyTableName + " Where Format(date, 'yyyy/MM/dd')<'" + Dt.ToString("yyyy/MM/dd") + "'";
                 OleDbCommand cmd0 = new OleDbCommand(SqlCmdstr, conn);
                 int n0 = cmd0.ExecuteNonQuery();

@@ -270,9 +270,10 @@ namespace SolarMonConsole
                             MachineData[i].ClearDBData(DaysRetention);
                         }
 
-                        // TemperData is used here without a null check, unlike IllData.
-                        for (int i = 0; i < TemperData.Length; i++) {
-                            TemperData[i].ClearDBData(DaysRetention);
+                        if (TemperData != null) {
+                            for (int i = 0; i < TemperData.Length; i++) {
+                                TemperData[i].ClearDBData(DaysRetention);
+                            }
                         }
                         if (IllData != null) {
                             for (int i = 0; i < IllData.Length; i++) {
@@ -1879,7 +1880,7 @@ namespace SolarMonConsole
                     string[,] days = new string[31, 31];
                     int dayCount = 0;
                     for (int q = 0; q < files.Length; q++) {
-                        fileNames[q] = files[q].Substring(files[q].LastIndexOf("\\") + 1);
+                        fileNames[q] = Path.GetFileName(files[q]);
                         DateTime fileDate = Convert.ToDateTime(fileNames[q].Substring(0, 4) + "/" + fileNames[q].Substring(4, 2) + "/" + fileNames[q].Substring(6, 2));
                         if (fileDate.Year == TimeNow.Year && fileDate.Month == TimeNow.Month) {
                             string[] lines = File.ReadAllLines(SearchPrePath() + @"\CSVData\All\DailyHour\" + fileNames[q], Encoding.Default);
@@ -1933,7 +1934,7 @@ namespace SolarMonConsole
                     // year. Unused rows are written out as empty cells.
                     string[,] months = new string[files.Length, 31];
                     for (int q = 0; q < files.Length; q++) {
-                        fileNames[q] = files[q].Substring(files[q].LastIndexOf("\\") + 1);
+                        fileNames[q] = Path.GetFileName(files[q]);
                         // Month files must be named yyyyMM.csv.
                         DateTime fileDate = Convert.ToDateTime(fileNames[q].Substring(0, 4) + "/" + fileNames[q].Substring(4, 2));
                         if (fileDate.Year == TimeNow.Year) {

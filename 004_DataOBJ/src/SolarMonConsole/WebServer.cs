@@ -158,10 +158,9 @@ namespace WebService
             try
             {
                 ServerSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                // Only the listening socket gets the 1 s timeouts; accepted sockets do not inherit
-                // them.
+                // Only the listening socket gets the 1 s send timeout; accepted sockets do not
+                // inherit it. A receive timeout here would make Accept fail after 1 s on Linux.
                 ServerSocket.SendTimeout = 1000;
-                ServerSocket.ReceiveTimeout = 1000;
                 IPEndPoint EndPoint = new IPEndPoint(IPAddress.Any, MyPort);                
                 ServerSocket.Bind(EndPoint);
                 ServerSocket.Listen(1024);
