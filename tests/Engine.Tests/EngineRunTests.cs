@@ -43,6 +43,8 @@ namespace Engine.Tests
                 Assert.Equal("1", StorageTests.Query(Events, "select count(*) from AllEvent where MachineName = 'Inv1' and EventIndex = '100,H'"));
                 Assert.Equal("0", StorageTests.Query(Path.Combine(Dir, "DataBase", "Machine1.mdb"), "select count(*) from Machine1 where OutputPower > 0"));
                 Assert.True(File.Exists(Path.Combine(Dir, "CSVData", "M1", "Daily", DateTime.Now.ToString("yyyyMMdd") + ".csv")));
+                // Config.set leaves the web page off: nothing listens on port 80.
+                Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 80));
             }
             finally
             {
