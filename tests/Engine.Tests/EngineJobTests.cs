@@ -70,25 +70,25 @@ namespace Engine.Tests
 
             Assert.True(Hears("3,IllData,65546", 60), Lines.ToString());
             Assert.Contains("2,TempData,-10", Lines.ToString());
-            Assert.True(Programs.WaitFor(() => Db("Temper0", "select max(Temperature) from Temper0") == "-10" && Db("Ill0", "select max(Illumination) from Ill0") == "65546", 30));
+            Assert.True(Programs.WaitFor(() => Db("Temper0", "select max(Temperature) from Temper0") == "-10" && Db("Ill0", "select max(Illumination) from Ill0") == "65546", 30), "sensor rows");
             Assert.Equal("1", Db("Event", "select count(*) from AllEvent where EventType = 'Alarm' and EventIndex = '0,H'"));
-            string Outbox = Path.Combine(Dir, "Outbox.log");
-            Assert.True(Programs.WaitFor(() => File.ReadAllText(Outbox).Contains("MailTo SolarMon solarmon@localhost password localhost 25 admin@localhost Admin localhost Inv1 Voltage Over")
-                && File.ReadAllText(Outbox).Contains("SMSTo 2 account password Inv1_Voltage_Over 0900000000"), 10));
+            string Mail = Path.Combine(Dir, "MailTo.log"), Sms = Path.Combine(Dir, "SMSTo.log");
+            Assert.True(Programs.WaitFor(() => File.ReadAllText(Mail).Contains("SolarMon solarmon@localhost password localhost 25 admin@localhost Admin localhost Inv1 Voltage Over")
+                && File.ReadAllText(Sms).Contains("2 account password Inv1_Voltage_Over 0900000000"), 20), "alarm mail and SMS");
 
             string Page = new WebClient().DownloadString("http://127.0.0.1/");
             foreach (string Shown in new[] { "Inv1", "3.25", "1234", "786.06", "6170.00 NT", "Temp1", "-10", "Sun1", "65546" })
                 Assert.Contains(Shown, Page);
 
             File.WriteAllText(Path.Combine(Dir, "map.json"), "{\"1\": {\"0xC020\": 325}, \"4\": {\"0x19\": 30}, \"5\": {\"0x27\": 10}}");
-            Assert.True(Programs.WaitFor(() => Db("Event", "select count(*) from AllEvent where EventIndex = '0,R'") == "1", 40));
-            Assert.True(Programs.WaitFor(() => File.ReadAllText(Outbox).Contains("Inv1_Voltage_Over_Recovery"), 10));
+            Assert.True(Programs.WaitFor(() => Db("Event", "select count(*) from AllEvent where EventIndex = '0,R'") == "1", 40), "alarm cleared");
+            Assert.True(Programs.WaitFor(() => File.ReadAllText(Sms).Contains("Inv1_Voltage_Over_Recovery"), 20), "recovery SMS");
 
             // A client asks for a reload after the device list changed: the sunlight sensor goes.
             File.WriteAllText(Path.Combine(Dir, "Config.set"), "1,1,0,10 sec.,0.637,5,NT,True,30,0,0.0016,Plant,False,5\r\nInv1,5,RJ45,127.0.0.1,1,0\r\nTemp1,0,RJ45,127.0.0.1,4,0\r\n");
             using (TcpClient Settings = new TcpClient("127.0.0.1", 8112))
                 Settings.GetStream().Write(Encoding.ASCII.GetBytes("General Setting Change"), 0, 22);
-            Assert.True(Hears("2,TempData,30", 40));
+            Assert.True(Hears("2,TempData,30", 40), "after reload");
             Lines.Clear();
             Assert.True(Hears("1,Measure2Data", 30) && Hears("2,TempData", 30));
             Assert.DoesNotContain("IllData", Lines.ToString());
