@@ -16,11 +16,13 @@ static class ProcessNames
                 foreach (string Arg in File.ReadAllText("/proc/" + Running.Id + "/cmdline").Split('\0'))
                     if (Arg.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) && !Arg.EndsWith("mono-service.exe"))
                         return Path.GetFileNameWithoutExtension(Arg);
+            return Running.ProcessName;
         }
         catch
         {
+            // The process ended while it was being looked at.
+            return "";
         }
-        return Running.ProcessName;
     }
 
     public static Process[] ByName(string Name)

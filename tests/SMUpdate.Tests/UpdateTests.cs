@@ -95,7 +95,7 @@ namespace SMUpdate.Tests
             StartServiceAndUI();
             int OldService = ServicePid(), OldUI = UI()[0];
             Programs.Start("mono", "SMUpdate.exe reset", Dir);
-            Assert.True(Programs.WaitFor(() => Log().Contains("從新啟動結束"), 120));
+            Assert.True(Programs.WaitFor(() => Log().Contains("從新啟動結束"), 120), File.Exists(Path.Combine(Dir, "Uplog")) ? Log() : "no Uplog");
             AssertServiceAndUIRestarted(OldService, OldUI);
         }
 
