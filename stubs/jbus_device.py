@@ -54,6 +54,19 @@ def take_frames(buffer):
             del buffer[0]
     return frames
 
+def pump(read, write, registers):
+    """Answers the requests that read() brings until it brings nothing."""
+    buffer = bytearray()
+    while True:
+        data = read()
+        if not data:
+            return
+        buffer += data
+        for frame in take_frames(buffer):
+            reply = answer(frame, registers)
+            if reply:
+                write(reply)
+
 def serve_serial(path, registers):
     fd = os.open(path, os.O_RDWR | os.O_NOCTTY)
     try:
@@ -61,16 +74,7 @@ def serve_serial(path, registers):
         tty.setraw(fd)
     except Exception:
         pass
-    buffer = bytearray()
-    while True:
-        data = os.read(fd, 256)
-        if not data:
-            continue
-        buffer += data
-        for frame in take_frames(buffer):
-            reply = answer(frame, registers)
-            if reply:
-                os.write(fd, reply)
+    pump(lambda: os.read(fd, 256), lambda reply: os.write(fd, reply), registers)
 
 def main():
     parser = argparse.ArgumentParser(description=__doc__.splitlines()[0])
@@ -83,16 +87,7 @@ def main():
 
     class Handler(socketserver.BaseRequestHandler):
         def handle(self):
-            buffer = bytearray()
-            while True:
-                data = self.request.recv(256)
-                if not data:
-                    return
-                buffer += data
-                for frame in take_frames(buffer):
-                    reply = answer(frame, registers)
-                    if reply:
-                        self.request.sendall(reply)
+            pump(lambda: self.request.recv(256), self.request.sendall, registers)
 
     if args.serial:
         threading.Thread(target=serve_serial, args=(args.serial, registers), daemon=True).start()
