@@ -60,11 +60,6 @@ namespace Engine.Tests
         [Fact]
         public void SensorsAlarmMailSmsWebPageAndSettingsReload()
         {
-            string AESetting = Path.Combine(Dir, "AESetting.set");
-            string[] Alerts = File.ReadAllLines(AESetting);
-            Alerts[3] = "True,Voltage Over";
-            Alerts[48] = "True,Voltage Over";
-            File.WriteAllLines(AESetting, Alerts);
             StartEngine("1,1,1,10 sec.,0.637,5,NT,True,30,0,0.0016,Plant,False,5\r\nInv1,5,RJ45,127.0.0.1,1,0\r\nTemp1,0,RJ45,127.0.0.1,4,0\r\nSun1,0,RJ45,127.0.0.1,5,0\r\n",
                 "{\"1\": {\"0xC000\": 1, \"0xC020\": 325, \"0xC032\": 1234}, \"4\": {\"0x19\": 65526}, \"5\": {\"0x26\": 1, \"0x27\": 10}}", "--tcp 1000");
 
@@ -72,17 +67,27 @@ namespace Engine.Tests
             Assert.Contains("2,TempData,-10", Lines.ToString());
             Assert.True(Programs.WaitFor(() => Db("Temper0", "select max(Temperature) from Temper0") == "-10" && Db("Ill0", "select max(Illumination) from Ill0") == "65546", 30), "sensor rows");
             Assert.Equal("1", Db("Event", "select count(*) from AllEvent where EventType = 'Alarm' and EventIndex = '0,H'"));
-            string Mail = Path.Combine(Dir, "MailTo.log"), Sms = Path.Combine(Dir, "SMSTo.log");
-            Assert.True(Programs.WaitFor(() => File.ReadAllText(Mail).Contains("SolarMon solarmon@localhost password localhost 25 admin@localhost Admin localhost Inv1 Voltage Over")
-                && File.ReadAllText(Sms).Contains("2 account password Inv1_Voltage_Over 0900000000"), 20), "alarm mail and SMS");
 
             string Page = new WebClient().DownloadString("http://127.0.0.1/");
             foreach (string Shown in new[] { "Inv1", "3.25", "1234", "786.06", "6170.00 NT", "Temp1", "-10", "Sun1", "65546" })
                 Assert.Contains(Shown, Page);
 
+            // Alerts are off in the shipped AESetting.set; a client's "SMS Setting Change" makes
+            // the engine read the file again, now with mail and SMS on for alarm 0.
+            string Mail = Path.Combine(Dir, "MailTo.log"), Sms = Path.Combine(Dir, "SMSTo.log");
+            Assert.False(File.Exists(Mail) || File.Exists(Sms));
+            string AESetting = Path.Combine(Dir, "AESetting.set");
+            string[] Alerts = File.ReadAllLines(AESetting);
+            Alerts[3] = "True,Voltage Over";
+            Alerts[48] = "True,Voltage Over";
+            File.WriteAllLines(AESetting, Alerts);
+            using (TcpClient Settings = new TcpClient("127.0.0.1", 8112))
+                Settings.GetStream().Write(Encoding.ASCII.GetBytes("SMS Setting Change"), 0, 18);
+            System.Threading.Thread.Sleep(2000);
             File.WriteAllText(Path.Combine(Dir, "map.json"), "{\"1\": {\"0xC020\": 325}, \"4\": {\"0x19\": 30}, \"5\": {\"0x27\": 10}}");
             Assert.True(Programs.WaitFor(() => Db("Event", "select count(*) from AllEvent where EventIndex = '0,R'") == "1", 40), "alarm cleared");
-            Assert.True(Programs.WaitFor(() => File.ReadAllText(Sms).Contains("Inv1_Voltage_Over_Recovery"), 20), "recovery SMS");
+            Assert.True(Programs.WaitFor(() => File.ReadAllText(Mail).Contains("SolarMon solarmon@localhost password localhost 25 admin@localhost Admin localhost Inv1 Voltage Over Recovery")
+                && File.ReadAllText(Sms).Contains("2 account password Inv1_Voltage_Over_Recovery 0900000000"), 20), "alarm mail and SMS");
 
             // A client asks for a reload after the device list changed: the sunlight sensor goes.
             File.WriteAllText(Path.Combine(Dir, "Config.set"), "1,1,0,10 sec.,0.637,5,NT,True,30,0,0.0016,Plant,False,5\r\nInv1,5,RJ45,127.0.0.1,1,0\r\nTemp1,0,RJ45,127.0.0.1,4,0\r\n");
