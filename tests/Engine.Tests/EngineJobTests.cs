@@ -10,8 +10,9 @@ using Xunit;
 namespace Engine.Tests
 {
     /// <summary>
-    /// SolarMonConsole.exe run as a user does, with the JBUS device stand-in: sensors, alarms with
-    /// mail and SMS, the web page, settings reload and the serial link.
+    /// SolarMonConsole.exe run as a user does, in a copy of the install folder, with the JBUS
+    /// device stand-in: polling, sensors, alarms with mail and SMS, the web page, settings reload
+    /// and the serial links.
     /// </summary>
     public class EngineJobTests : IDisposable
     {
@@ -55,6 +56,21 @@ namespace Engine.Tests
             Process Engine = Process.Start(Info);
             Engine.OutputDataReceived += (s, e) => { };
             Engine.BeginOutputReadLine();
+        }
+
+        [Fact]
+        public void PollsLiveInvertersIntoTheirDatabasesAndSkipsTheSilentOne()
+        {
+            StartEngine("2,0,0,10 sec.,0.637,5,NT,False,30,0,0.0016,Plant,False,5\r\nInv1,5,RJ45,127.0.0.1,1,0\r\nInv2,5,RJ45,127.0.0.1,2,0\r\n",
+                "{\"1\": {\"0xC020\": 325, \"0xC026\": 600, \"0xC032\": 1234}}", "--tcp 1000");
+            Assert.True(Hears("1,Measure1Data,325&", 60), Lines.ToString());
+            Assert.True(Programs.WaitFor(() => Db("Event", "select count(*) from AllEvent where MachineName = 'Inv2' and EventIndex = '101,H'") == "1"
+                && Db("Machine0", "select max(OutputPower) from Machine0") == "3.25", 60));
+            Assert.Equal("1", Db("Event", "select count(*) from AllEvent where MachineName = 'Inv1' and EventIndex = '100,H'"));
+            Assert.Equal("0", Db("Machine1", "select count(*) from Machine1 where OutputPower > 0"));
+            Assert.True(File.Exists(Path.Combine(Dir, "CSVData", "M1", "Daily", DateTime.Now.ToString("yyyyMMdd") + ".csv")));
+            // Config.set leaves the web page off: nothing listens on port 80.
+            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 80));
         }
 
         [Fact]

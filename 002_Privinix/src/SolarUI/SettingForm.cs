@@ -13,8 +13,6 @@ namespace SolarUI
     class SettingForm : Form
     {
         public static int RealTimeInverterCount = 0;
-        public int TemperatureCount = 0;
-        public int IlluminationCount = 0;
         public List<InverterSetting> InverterPanels = new List<InverterSetting>();
         public List<TemperSetting> TemperPanels = new List<TemperSetting>();
         public List<IllSetting> IllPanels = new List<IllSetting>();
@@ -51,7 +49,6 @@ namespace SolarUI
                 Fill(Temper.panel1, Temper.TextBox1, Temper.CombBox1, Temper.CombBox2, Temper.TextBox2, Temper.TextBox3, Temper.Button1, Machine);
                 TemperPanels.Add(Temper);
             }
-            TemperatureCount = TemperPanels.Count;
             foreach (LoadSettingHelper.MahcineSetting Machine in Setting.AllIlluminationSetting)
             {
                 IllSetting Ill = new IllSetting();
@@ -60,7 +57,6 @@ namespace SolarUI
                 Fill(Ill.panel1, Ill.TextBox1, Ill.CombBox1, Ill.CombBox2, Ill.TextBox2, Ill.TextBox3, Ill.Button1, Machine);
                 IllPanels.Add(Ill);
             }
-            IlluminationCount = IllPanels.Count;
         }
 
         /// <summary>
@@ -91,16 +87,13 @@ namespace SolarUI
         }
 
         /// <summary>
-        /// A closed panel tells its kind: 1 inverter, 2 temperature, 3 sunlight.
+        /// A closed panel tells its kind: 1 inverter, 2 temperature, 3 sunlight. Only the inverter
+        /// count is kept, for the panels' "never the last inverter" rule.
         /// </summary>
         private void MachineClosed(int Device)
         {
             if (Device == 1)
                 RealTimeInverterCount--;
-            else if (Device == 2)
-                TemperatureCount--;
-            else if (Device == 3)
-                IlluminationCount--;
         }
     }
 }

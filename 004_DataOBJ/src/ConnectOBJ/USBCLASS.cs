@@ -6,7 +6,7 @@ namespace ConnectOBJ
     /// </summary>
     public class USBCLASS : RS232
     {
-        public static string PortPrefix = "/dev/ttyUSB";
+        public const string PortPrefix = "/dev/ttyUSB";
 
         public USBCLASS(int Index, int Channel) : base(PortPrefix + Index, 9600)
         {
