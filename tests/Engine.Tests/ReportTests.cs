@@ -45,7 +45,8 @@ namespace Engine.Tests
             InverterDataType Inverter = Field<InverterDataType[]>(Engine, "MachineData")[0];
             DateTime Today = DateTime.Today;
             float[] Raw = new float[34];
-            Raw[0] = 400; Raw[11] = 300; Raw[18] = 100;
+            // The first hour's lifetime total reads 0, as a new inverter's does.
+            Raw[0] = 400; Raw[11] = 300;
             for (int Hour = 8; Hour <= 11; Hour++)
             {
                 Inverter.ReceiveToData(Raw);
@@ -56,8 +57,14 @@ namespace Engine.Tests
                     Call(Engine, "ExportCSVRowData", 0, Time);
                     Call(Engine, "ExportCSVAllRowData", 1, Time);
                 }
-                Raw[18] += 10;
+                Raw[18] += 100;
             }
+            // Every store adds its row to the daily CSV, and the first non-zero total (100) is
+            // the yield baseline.
+            string[] Daily = File.ReadAllLines(Path.Combine(Csv, "M1", "Daily", DateTime.Now.ToString("yyyyMMdd") + ".csv"));
+            Assert.Equal(8, Daily.Length - 1);
+            double Yield = (300 - 100) / (Field<int[]>(Engine, "MachinekWArray")[0] / 1000d);
+            Assert.Equal("\"" + Yield + "\"", Daily[8].Split(',')[23]);
 
             DateTime Now = DateTime.Now;
             Call(Engine, "ExportCSVHour", 0, Now);

@@ -836,7 +836,7 @@ namespace SolarMonConsole
                     // The baseline is the first non-zero lifetime total of the day, taken from
                     // column 19.
                     int firstOutputPower = 0;
-                    for (int i = 1; i < writeCSV.Length; i++) {
+                    for (int i = 1; i < readCSV.Length; i++) {
                         string[] row = SplitCSVRow(writeCSV[i]);
                         firstOutputPower = Convert.ToInt32(row[19]);
                         if (firstOutputPower != 0) break;
