@@ -123,6 +123,13 @@ namespace Engine.Tests
             return Pair;
         }
 
+        // TERM lets socat remove its links.
+        static void StopPair(Process Pair)
+        {
+            Process.Start("kill", "-TERM " + Pair.Id).WaitForExit();
+            Pair.WaitForExit(5000);
+        }
+
         [Fact]
         public void SerialLinkThroughPseudoTerminal()
         {
@@ -136,9 +143,7 @@ namespace Engine.Tests
             }
             finally
             {
-                // TERM lets socat remove its links.
-                Process.Start("kill", "-TERM " + Pair.Id).WaitForExit();
-                Pair.WaitForExit(5000);
+                StopPair(Pair);
             }
         }
 
@@ -156,9 +161,7 @@ namespace Engine.Tests
             }
             finally
             {
-                // TERM lets socat remove its links.
-                Process.Start("kill", "-TERM " + Pair.Id).WaitForExit();
-                Pair.WaitForExit(5000);
+                StopPair(Pair);
             }
         }
     }

@@ -44,12 +44,19 @@ namespace WebService
         }
 
         /// <summary>
-        /// Output power registers are scaled by 100; the energy counter is two words, high first.
+        /// The energy counter is two words, high first.
+        /// </summary>
+        private double Energy(int Index)
+        {
+            return OutpowerData[Index, 1] * 65536.0 + OutpowerData[Index, 2];
+        }
+
+        /// <summary>
+        /// Output power registers are scaled by 100.
         /// </summary>
         private string Row(string Name, int Index)
         {
-            double Energy = OutpowerData[Index, 1] * 65536.0 + OutpowerData[Index, 2];
-            return "<tr><td>" + Name + "</td><td>" + (OutpowerData[Index, 0] / 100.0).ToString("0.00") + "</td><td>" + Energy.ToString("0") + "</td></tr>";
+            return "<tr><td>" + Name + "</td><td>" + (OutpowerData[Index, 0] / 100.0).ToString("0.00") + "</td><td>" + Energy(Index).ToString("0") + "</td></tr>";
         }
 
         public string MakePage()
@@ -59,9 +66,8 @@ namespace WebService
             for (int i = 1; i <= InverterCount; i++)
                 Page.Append(Row(MachineName[i - 1], i));
             Page.Append(Row("Total", 0) + "</table>");
-            double Energy = OutpowerData[0, 1] * 65536.0 + OutpowerData[0, 2];
-            Page.Append("<p>CO2 saved: " + (Energy * CO2Save).ToString("0.00") + " kg</p>");
-            Page.Append("<p>Money saved: " + (Energy * MoneySave).ToString("0.00") + " " + DollarSign + "</p><table border=\"1\">");
+            Page.Append("<p>CO2 saved: " + (Energy(0) * CO2Save).ToString("0.00") + " kg</p>");
+            Page.Append("<p>Money saved: " + (Energy(0) * MoneySave).ToString("0.00") + " " + DollarSign + "</p><table border=\"1\">");
             for (int i = 0; i < TemCount; i++)
                 Page.Append("<tr><td>" + MachineName[InverterCount + i] + "</td><td>" + TempData[i] + " &deg;C</td></tr>");
             for (int i = 0; i < IllCount; i++)
