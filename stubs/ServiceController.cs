@@ -67,6 +67,12 @@ namespace System.ServiceProcess
             Process.Start("kill", "-TERM " + File.ReadAllText(LockFile).Trim()).WaitForExit();
         }
 
+        // mono-service continues a paused service on SIGUSR2.
+        public void Continue()
+        {
+            Process.Start("kill", "-USR2 " + File.ReadAllText(LockFile).Trim()).WaitForExit();
+        }
+
         public void Refresh()
         {
         }

@@ -87,6 +87,7 @@ namespace InstallClass
                             // selects the fallback folder.
                             RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("Software\\microsoft\\windows\\currentversion\\Run");
                             string filePath = (string)registryKey.GetValue("SolarMon");
+                            registryKey.Close();
                             int index = filePath.LastIndexOf("\\");
                             rootDir = filePath.Substring(0, index);
                         }
@@ -94,8 +95,9 @@ namespace InstallClass
                         {
                             rootDir = @"C:\Program Files\SolarMon";
                         }
-                        // Retries every second until the delete succeeds or the folder is gone, so
-                        // locked files hold up uninstall until they are released.
+                        // Retries every second, for up to a minute, until the delete succeeds or the
+                        // folder is gone, so locked files hold up uninstall until they are released.
+                        int Tries = 0;
                         while (true)
                         {
                             string dataPath = rootDir + @"\DataBase";
@@ -107,6 +109,8 @@ namespace InstallClass
                                 }
                                 catch
                                 {
+                                    if (++Tries >= 60)
+                                        break;
                                     Thread.Sleep(1000);
                                     continue;
                                 }
@@ -129,6 +133,8 @@ namespace InstallClass
                         // Also deletes the advanced firewall rule that matches by name.
                         p.StandardInput.WriteLine("netsh advfirewall firewall delete rule name = SolarMonService");
                         p.StandardInput.WriteLine("exit");
+                        p.WaitForExit();
+                        p.Close();
                         // Must stay last, because the install folder above is read from this same
                         // value.
                         RemoveReg();
@@ -145,11 +151,10 @@ namespace InstallClass
         {
             try
             {
-                // Only the first process named SolarUI is closed.
+                // Every process named SolarUI is closed, one per logged-on user.
                 Process[] myproc = ProcessNames.ByName("SolarUI");
-                if (myproc.Length > 0)
+                foreach (Process tt in myproc)
                 {
-                    Process tt = myproc[0];
                     tt.CloseMainWindow();
                     tt.Kill();
                     GC.Collect();
@@ -169,6 +174,7 @@ namespace InstallClass
             RegistryKey aa = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
             // Passing false means an already missing value does not throw.
             aa.DeleteValue("SolarMon", false);
+            aa.Close();
         }
 
         /// <summary>
@@ -189,6 +195,7 @@ namespace InstallClass
             {
                 RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("Software\\microsoft\\windows\\currentversion\\Run");
                 string filePath = (string)registryKey.GetValue("SolarMon");
+                registryKey.Close();
                 int index = filePath.LastIndexOf("\\");
                 path = filePath.Substring(0, index);
             }
@@ -230,6 +237,7 @@ namespace InstallClass
             RegistryKey aa = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run",true);
             // Starts the client at logon for all users and gives uninstall the install folder.
             aa.SetValue("SolarMon", path + @"\SolarUI.exe");
+            aa.Close();
 
         }
     }

@@ -153,18 +153,15 @@ namespace CODE
             return (ret);
         }
         /// <summary>
-        /// Any cell of any schema row that equals ColName counts as a match, not just the
-        /// column-name field. The comparison is case-sensitive.
+        /// A schema row whose column name equals ColName counts as a match. The comparison is
+        /// case-sensitive.
         /// </summary>
         public bool CheckCol(string TableName, string ColName)
         {
             DataTable schemaTable = conn.GetSchema("columns", new string[] { null, null, TableName });
             for (int i = 0; i < schemaTable.Rows.Count; i++)
             {
-                for (int ii = 0; ii < schemaTable.Columns.Count; ii++)
-                {
-                    if (schemaTable.Rows[i][ii].ToString().Equals(ColName)) return (true);
-                }
+                if (schemaTable.Rows[i]["COLUMN_NAME"].ToString().Equals(ColName)) return (true);
             }
           return (false);
 

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using ConnectOBJ;
+using Tests;
 using Xunit;
 
 namespace Engine.Tests
@@ -36,6 +37,25 @@ namespace Engine.Tests
             Assert.Equal(1, Dropped);
             Assert.True(Link.ReadError);
             Listener.Stop();
+        }
+
+        [Fact]
+        public void SettingsServerHandsOnTheBytesReceivedAndStops()
+        {
+            int Port = new System.Random().Next(20000, 30000);
+            Privinix.TcpServer Server = new Privinix.TcpServer();
+            Server.SetPort(Port);
+            byte[] Received = null;
+            Server.ReceiveDataEvent += (User, Data) => Received = Data;
+            Assert.True(Server.StartService());
+            using (TcpClient Client = new TcpClient("127.0.0.1", Port))
+            {
+                Client.GetStream().Write(System.Text.Encoding.ASCII.GetBytes("SMS Setting Change"), 0, 18);
+                Assert.True(Programs.WaitFor(() => Received != null, 10));
+            }
+            Assert.Equal("SMS Setting Change", System.Text.Encoding.ASCII.GetString(Received));
+            Server.StopService();
+            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", Port));
         }
     }
 }

@@ -61,6 +61,9 @@ namespace Engine.Tests
         [Fact]
         public void PollsLiveInvertersIntoTheirDatabasesAndSkipsTheSilentOne()
         {
+            // Saved lifetime totals: the silent inverter's is kept however far it is above 32767.
+            string Totals = Path.Combine(Dir, "TempTotalOutputPower.set");
+            File.WriteAllText(Totals, "0\r\n70000\r\n");
             StartEngine("2,0,0,10 sec.,0.637,5,NT,False,30,0,0.0016,Plant,False,5\r\nInv1,5,RJ45,127.0.0.1,1,0\r\nInv2,5,RJ45,127.0.0.1,2,0\r\n",
                 "{\"1\": {\"0xC020\": 325, \"0xC026\": 600, \"0xC032\": 1234}}", "--tcp 1000");
             Assert.True(Hears("1,Measure1Data,325&", 60), Lines.ToString());
@@ -71,6 +74,13 @@ namespace Engine.Tests
             Assert.True(File.Exists(Path.Combine(Dir, "CSVData", "M1", "Daily", DateTime.Now.ToString("yyyyMMdd") + ".csv")));
             // Config.set leaves the web page off: nothing listens on port 80.
             Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 80));
+
+            // A settings reload keeps the saved totals, so the next save keeps the silent one's.
+            using (TcpClient Settings = new TcpClient("127.0.0.1", 8112))
+                Settings.GetStream().Write(Encoding.ASCII.GetBytes("General Setting Change"), 0, 22);
+            for (int Polls = 0; Polls < 2; Polls++, Lines.Clear())
+                Assert.True(Hears("1,Measure2Data", 60), Lines.ToString());
+            Assert.Equal(new[] { "1234", "70000" }, File.ReadAllLines(Totals));
         }
 
         [Fact]

@@ -77,6 +77,14 @@ namespace Engine.Tests
             string[] Hourly = File.ReadAllLines(Path.Combine(Csv, "M1", "DailyHour", Now.ToString("yyyyMMdd") + ".csv"));
             Assert.Equal(4, Hourly.Length - 1);
             Assert.Contains("\"4\"", Hourly[1]);
+            // A day whose first total is 0 has no yield: the N/A cell keeps the row's 30 columns.
+            Assert.Equal(31, Hourly[1].Split(',').Length);
+            Assert.Equal("\"N/A\"", Hourly[4].Split(',')[23]);
+            // From a first total of 50, each hour's yield comes from its own total.
+            StorageTests.Query(Path.Combine(Programs.Here, "DataBase", "Machine0.mdb"), "update Machine0H set TotalOutputPower = 50 where TotalOutputPower = 0");
+            Call(Engine, "ExportCSVHour", 0, Now);
+            Hourly = File.ReadAllLines(Path.Combine(Csv, "M1", "DailyHour", Now.ToString("yyyyMMdd") + ".csv"));
+            Assert.Equal("\"" + (200 - 50) / (Field<int[]>(Engine, "MachinekWArray")[0] / 1000d) + "\"", Hourly[3].Split(',')[23]);
             Assert.Equal(2, File.ReadAllLines(Path.Combine(Csv, "M1", "Month", Now.ToString("yyyyMM") + ".csv")).Length);
             Assert.Equal(2, File.ReadAllLines(Path.Combine(Csv, "M1", "Year", Now.ToString("yyyy") + ".csv")).Length);
             Assert.True(File.ReadAllLines(Path.Combine(Csv, "All", "DailyHour", Now.ToString("yyyyMMdd") + ".csv")).Length > 1);

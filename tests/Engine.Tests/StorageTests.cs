@@ -70,6 +70,11 @@ namespace Engine.Tests
 
             Inverter.ClearDBData("60");
             Assert.Equal("3", Query(Db, "select count(*) from Machine0"));
+            // The plant totals' retention opens its own connection too.
+            TotalMachineDataType Total = new TotalMachineDataType(0, 3);
+            Total.AddToBank(Today.AddDays(-90));
+            Total.ClearDBData("60");
+            Assert.Equal("0", Query(Path.Combine(Here, "DataBase", "TotalPower.mdb"), "select count(*) from TotalPower"));
 
             // The oldest day is 40 days ago: rows before one month after it go.
             Inverter.ReduseDBData(Db);

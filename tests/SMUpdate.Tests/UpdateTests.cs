@@ -89,6 +89,42 @@ namespace SMUpdate.Tests
             AssertServiceAndUIRestarted(OldService, OldUI);
         }
 
+        // An update server that offers 1.0.1 and then ends the archive after 10 of its 1000 bytes.
+        void ServeTruncatedArchive(TcpListener Listener)
+        {
+            while (true)
+            {
+                using (Socket Client = Listener.AcceptSocket())
+                {
+                    byte[] Request = new byte[4096];
+                    string Line = System.Text.Encoding.ASCII.GetString(Request, 0, Client.Receive(Request));
+                    string Body = Line.Split(' ')[1].EndsWith(".zip") ? "PK34567890" : "1.0.1";
+                    int Length = Body == "1.0.1" ? 5 : 1000;
+                    Client.Send(System.Text.Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + Length + "\r\nConnection: close\r\n\r\n" + Body));
+                }
+            }
+        }
+
+        [Fact]
+        public void CutDownloadOrUnreadableArchiveIsNoUpdate()
+        {
+            Assert.False(new UnZipClass().UnZip(Path.Combine(Dir, "missing.zip"), Path.Combine(Dir, "Update")));
+            TcpListener Listener = new TcpListener(System.Net.IPAddress.Loopback, Port);
+            Listener.Start();
+            new System.Threading.Thread(() => { try { ServeTruncatedArchive(Listener); } catch { } }) { IsBackground = true }.Start();
+            try
+            {
+                Programs.Start("mono", "SMUpdate.exe", Dir);
+                Assert.True(Programs.WaitFor(() => Log().Contains("Download Fail"), 60), File.Exists(Path.Combine(Dir, "Uplog")) ? Log() : "no Uplog");
+                Assert.DoesNotContain("Zip Done", Log());
+                Assert.Equal("1.0.0", File.ReadAllText(Path.Combine(Dir, "Version.imy")));
+            }
+            finally
+            {
+                Listener.Stop();
+            }
+        }
+
         [Fact]
         public void ResetRestartsServiceAndUI()
         {

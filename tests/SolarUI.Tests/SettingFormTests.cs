@@ -26,7 +26,7 @@ namespace SolarUI.Tests
         public void ShowsOnePanelPerDeviceAndKeepsTheLastInverter()
         {
             SettingForm Form = Open("2,1,0,10 sec.,0.637,5,NT,False,30,0,0.0016,Plant,False,5\r\n" +
-                "Inv A,5,RS-232/485,COM3,1,1\r\nInv B,3,RJ45,10.0.0.9,2,0\r\nTemp,0,RJ45,10.0.0.9,3,0\r\n");
+                "Inv A,5,RS-232/485,COM3,1,1\r\nInv B,3,RJ45,10.0.0.9,2,0\r\nTemp,0,RJ45,10.0.0.10,3,0\r\n");
             Assert.Equal(2, Form.InverterPanels.Count);
             Assert.Single(Form.TemperPanels);
             Assert.Equal(3, Form.Controls.Count);

@@ -46,18 +46,19 @@ namespace Privinix {
         public bool IsConnect {
             get { return _IsConnect; }
             set {
-                // On a drop, readings are cleared before DisConnectEvent fires, so handlers see
-                // zeroed data.
-                if (_IsConnect && !value) { //True 到False
+                // The new state is set first, so handlers read it. On a drop, readings are
+                // cleared before DisConnectEvent fires, so handlers see zeroed data.
+                bool WasConnect = _IsConnect;
+                _IsConnect = value;
+                if (WasConnect && !value) { //True 到False
                     ClearData();
                     if (DisConnectEvent != null)
                         DisConnectEvent(this);
                 }
-                if (!_IsConnect && value) { //False 到True
+                if (!WasConnect && value) { //False 到True
                     if (ConnectEvent != null)
                         ConnectEvent(this);
                 }
-                _IsConnect = value;
             }
         }
         public event ShowMsgDelegate ShowMsgEvent;

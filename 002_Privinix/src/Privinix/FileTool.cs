@@ -158,7 +158,7 @@ namespace Privinix
 			FileStream TmpFS;
 			try
 			{
-				TmpFS = new FileStream(InPathName,FileMode.Open);
+				TmpFS = new FileStream(InPathName,FileMode.Open,FileAccess.Read);
 			}
 			catch(Exception)
 			{
@@ -182,7 +182,7 @@ namespace Privinix
 			FileStream TmpFS;
 			try
 			{
-				TmpFS = new FileStream(InPathName,FileMode.Open);
+				TmpFS = new FileStream(InPathName,FileMode.Open,FileAccess.Read);
 			}
 			catch(Exception)
 			{
@@ -242,7 +242,7 @@ namespace Privinix
 		public static void ReadBinFile(string InPathName,ref byte[] TmpArr)
 		{
 			FileStream TmpFS;
-			TmpFS = new FileStream(InPathName,FileMode.Open);
+			TmpFS = new FileStream(InPathName,FileMode.Open,FileAccess.Read);
 			BinaryReader TmpBinaryReader = new BinaryReader(TmpFS); 
 			// The cast limits reads to files under 2 GB; bigger files overflow the int length.
 			TmpArr = TmpBinaryReader.ReadBytes((int)TmpFS.Length);

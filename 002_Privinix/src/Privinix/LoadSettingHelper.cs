@@ -117,15 +117,15 @@ namespace Privinix {
             return -1; //檔案缺少
         }
         /// <summary>
-        /// Builds the distinct link list from the inverter lines only; sensor lines must reuse a
-        /// link an inverter already declared, or FindConnectIndex returns -1.
+        /// Builds the distinct link list from the inverter and sensor lines, so FindConnectIndex
+        /// finds every device's link.
         /// </summary>
         private void LoadConnect(string[] AllLine) {
             bool IsExist = false;
             ConnectSetting InData;
-            for (int i = 0; i < MachineCount; i++) {
+            for (int i = 0; i < MachineCount + TemperatureCount + illuminationCount; i++) {
                 IsExist = false;
-                // Inverter lines follow the header: line i+1 for inverter i.
+                // Device lines follow the header: line i+1 for device i.
                 string[] AllData = AllLine[i + 1].Split(new char[] { ',' });
                 InData = new ConnectSetting();
                 InData.Type = AllData[2];
@@ -165,7 +165,6 @@ namespace Privinix {
                 // 3300.
                 InData.kw = IndexTransKW(AllData[1]);
                 InData.ConnectIndex = FindConnectIndex(AllData[2], AllData[3]);  //找出這個設定對應的連線設定
-                // A -1 index from FindConnectIndex makes this indexer throw.
                 InData.ConnectSetting = AllConnectSetting[InData.ConnectIndex];
                 InData.ID = Convert.ToInt32(AllData[4]);
                 InData.PhaseIndex = Convert.ToInt32(AllData[5]);

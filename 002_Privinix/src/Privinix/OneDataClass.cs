@@ -135,51 +135,52 @@ namespace Privinix
 
         public void SetValueAndInJbus(JBUSMemClass InJMC, int InVal)
         {
-            // Scales up before storing and truncates toward zero, so 2.57 with ratio 10 stores 25.
-            // SetValue then gets the raw stored number, not the value divided again.
+            // Scales up before storing; SetValue gets the stored number divided again, as a read
+            // would give it.
             int MyVal = (Int32)(InVal*DataRatio);
             if (Kind == DataKind.WORD)
             {
                 InJMC.SetWord(MyAdress, MyVal);
 
-                SetValue(MyVal);
+                SetValue(MyVal / DataRatio);
             }
             else if (Kind == DataKind.SIGNWORD)
             {
                 InJMC.SetWord(MyAdress, MyVal);
 
-                SetValue(MyVal);
+                SetValue(MyVal / DataRatio);
             }
             else if (Kind == DataKind.DOUBLEWORD)
             {
                 InJMC.SetDoubleWord(MyAdress, MyVal);
 
-                SetValue(MyVal);
+                SetValue(MyVal / DataRatio);
             }
         }
 
 
         public void SetValueAndInJbus(JBUSMemClass InJMC, float InVal)
         {
-            // The cast truncates, so with ratio 100 an input of 1.239 stores 123.
-            int MyVal = (Int32)(InVal * DataRatio);
+            // Rounds to the nearest unit, so with ratio 100 an input of 1.15 stores 115 and 1.239
+            // stores 124.
+            int MyVal = (Int32)Math.Round(InVal * DataRatio);
             if (Kind == DataKind.WORD)
             {
                 InJMC.SetWord(MyAdress, MyVal);
 
-                SetValue(MyVal);
+                SetValue(MyVal / DataRatio);
             }
             else if (Kind == DataKind.SIGNWORD)
             {
                 InJMC.SetWord(MyAdress, MyVal);
 
-                SetValue(MyVal);
+                SetValue(MyVal / DataRatio);
             }
             else if (Kind == DataKind.DOUBLEWORD)
             {
                 InJMC.SetDoubleWord(MyAdress, MyVal);
 
-                SetValue(MyVal);
+                SetValue(MyVal / DataRatio);
             }
         }
 

@@ -122,6 +122,8 @@ namespace Privinix
       int InAnticipatelong)
     {
       uint tickCount = ModelClass.GetTickCount();
+      // The buffer is emptied up front, so a zero return always comes with a zero-length array.
+      Array.Resize<byte>(ref InData, 0);
       try
       {
         // Unlike the serial version, this checks before sleeping, so it returns at once when

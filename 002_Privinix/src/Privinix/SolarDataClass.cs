@@ -289,7 +289,7 @@ namespace Privinix
             AC_voltage_phase_L3.init(49214, DataKind.WORD, 1, 1,0,20);
             AC_voltage_phase_L3L1.init(49215, DataKind.WORD, 1, 1,0,21);
             AC_frequency_L3.init(49216, DataKind.WORD, 1, 10,0,22);
-            AC_output_current_L3.init(49217, DataKind.WORD, 1, 1, 0, 23);
+            AC_output_current_L3.init(49217, DataKind.WORD, 1, 10, 0, 23);
 
             // The order here sets the order in which measurements are decoded and must match the
             // sixth init argument, which counts 0 to 23.

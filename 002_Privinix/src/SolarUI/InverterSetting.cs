@@ -333,8 +333,8 @@ namespace SolarUI
 			{
 			}
 			// Phase selection is shown only when the config flag is "True" and the model is among
-			// the first six entries, ES 1800 through ES 6000; larger models and a missing config
-			// hide it.
+			// the first six entries, ES 1800 through ES 5000; larger models, which the engine
+			// takes as three-phase, and a missing config hide it.
 			if (ReadMix() == "True")
 			{
 				if (CombBox4.SelectedIndex < 6)

@@ -421,9 +421,10 @@ namespace CODE
         }
 
 
-        //複製目錄
-        public static void DirCopy(string sourcePath, string targetPath)
+        //複製目錄: false when a file or folder could not be copied
+        public static bool DirCopy(string sourcePath, string targetPath)
         {
+            bool AllCopied = true;
             try
             {
 
@@ -450,9 +451,9 @@ namespace CODE
                     foreach (String SubDir in TmpDir)
                     {
                         String SourePath = SubDir + "\\";
-                        String[] BackPath = SubDir.Split("\\".ToCharArray());
+                        String[] BackPath = SubDir.Split("\\/".ToCharArray());
                         String TargetPath = targetPath + BackPath[BackPath.Length - 1] + "\\";
-                        DirCopy(SourePath, TargetPath);
+                        if (!DirCopy(SourePath, TargetPath)) AllCopied = false;
                     }
 
 
@@ -468,7 +469,7 @@ namespace CODE
                         
                         Console.WriteLine("Copy "+DestFile);
                         //複製原始檔名目錄底下所有檔名到目的檔名。
-                        CopyFile(file, DestFile);
+                        if (!CopyFile(file, DestFile)) AllCopied = false;
                     }
 
                    
@@ -483,7 +484,9 @@ namespace CODE
                 }
 
                 Console.Write("DirCopy " + ex.ToString());
+                AllCopied = false;
             }
+            return AllCopied;
 
 
 

@@ -97,7 +97,7 @@ namespace Privinix
                     MyProcess.CloseMainWindow();
                     Thread.Sleep(5000);
                     //如果沒有消滅 使用此方式
-                    if (ProcessIsRunning(Name) == true)
+                    if (ProcessIsRunning(Name) == true && MyProcess.HasExited == false)
                     {
                         MyProcess.Kill();
                     }
@@ -254,7 +254,7 @@ namespace Privinix
         {
             try
             {
-                System.Diagnostics.Process MyProcess = new System.Diagnostics.Process();
+                using System.Diagnostics.Process MyProcess = new System.Diagnostics.Process();
 
                 MyProcess.StartInfo.FileName = PathName;
                 MyProcess.StartInfo.Arguments = Arg;
@@ -273,6 +273,10 @@ namespace Privinix
 
                 //取得STD輸出
                 MyProcess.Start();
+                // Input is closed and errors are drained apart, so the child never waits on
+                // either while its output is read.
+                MyProcess.StandardInput.Close();
+                MyProcess.BeginErrorReadLine();
                 String MyResult = MyProcess.StandardOutput.ReadToEnd();
 
                 return MyResult;

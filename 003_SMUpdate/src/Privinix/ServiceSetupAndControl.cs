@@ -21,12 +21,20 @@ namespace Privinix
                 {
                     IDictionary savedState = new Hashtable();
                     //創建AssemblyInstaller實例
-                    AssemblyInstaller AssInstaller = new AssemblyInstaller();
+                    using AssemblyInstaller AssInstaller = new AssemblyInstaller(); //離開時釋放資源
                     AssInstaller.UseNewContext = true; //使用新的內容 
                     AssInstaller.Path = filepath; //指定安裝的服務執行檔全路徑 
                     AssInstaller.CommandLine = options; //安裝參數
-                    AssInstaller.Install(savedState); //安裝操作 
-                    AssInstaller.Commit(savedState); //開始安裝 
+                    try
+                    {
+                        AssInstaller.Install(savedState); //安裝操作 
+                        AssInstaller.Commit(savedState); //開始安裝 
+                    }
+                    catch
+                    {
+                        AssInstaller.Rollback(savedState); //失敗時還原
+                        throw;
+                    }
                     AssInstaller.Dispose(); //釋放資源
 
                     return true;
@@ -102,10 +110,14 @@ namespace Privinix
         {
             if (IsServiceExisted(serviceName))
             {
-                ServiceController sc = new ServiceController(serviceName);
+                using ServiceController sc = new ServiceController(serviceName);
                 if ((sc.Status.Equals(ServiceControllerStatus.Running) == false) && (sc.Status.Equals(ServiceControllerStatus.StartPending) == false))
                 {
-                    sc.Start();                    
+                    // A paused service is continued; Start would throw on it.
+                    if (sc.Status.Equals(ServiceControllerStatus.Paused))
+                        sc.Continue();
+                    else
+                        sc.Start();                    
                     for (int i = 0; i < WaitTime; i++)
                     {
                         sc.Refresh();
@@ -130,7 +142,7 @@ namespace Privinix
         {
             if (IsServiceExisted(serviceName))
             {
-                ServiceController sc = new ServiceController(serviceName);
+                using ServiceController sc = new ServiceController(serviceName);
 
                 if (sc.Status.Equals(ServiceControllerStatus.Stopped) == false)
                 {

@@ -104,6 +104,8 @@ namespace SMUpdate
            System.IO.FileStream fileStream =
         new System.IO.FileStream(SaveFile, System.IO.FileMode.Create, System.IO.FileAccess.Write);//創建下載檔案
            int readSize = 0;//一次讀寫資料量
+            try
+            {
             do
             {
            readSize = httpWebStream.Read(btemp, 0, btemp.Length);//實際讀取
@@ -132,20 +134,30 @@ namespace SMUpdate
 
             }
             while ((readSize > 0) && (Runing == true));//Runing為假的時候代表要結束
+            }
+            catch (System.Exception ex)
+            {
+                // A failed read or write ends the download as failed.
+                Console.Write(ex.ToString());
+                Status = DownloadStatus.Fail;
+                return;
+            }
+            finally
+            {
+                fileStream.Close();
+                httpWebResponse.Close();
+            }
 
             DownloadTime = GetTickCount() - StartTime;
 
-            fileStream.Close();
-        httpWebResponse.Close();
-
-
-        if (TotalSize == fileLength)
+        // Done only when every byte arrived; without a length, when the stream ended.
+        if (TotalSize == fileLength || (fileLength < 0 && readSize == 0))
         {
             Status = DownloadStatus.Done;
         }
         else
         {
-            Status = DownloadStatus.Done;
+            Status = DownloadStatus.Fail;
         }
         
         }

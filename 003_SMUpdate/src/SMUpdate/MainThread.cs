@@ -31,6 +31,7 @@ namespace SMUpdate
         String NowVersion = "";
         public string[] Arg = new string[0];
         int ReadWebDelayCount = 0;
+        DateTime RestartDay; // the day of the last 1:30 restart
         public MainThread()
         {
         
@@ -249,8 +250,10 @@ namespace SMUpdate
                         {
                             if (DateTime.Now.Hour == 1)
                             {
-                                if (System.DateTime.Now.Minute == 30)
+                                // From 1:30 on, once a day: a check that drifts past minute 30 still restarts.
+                                if (System.DateTime.Now.Minute >= 30 && RestartDay != DateTime.Today)
                                 {
+                                    RestartDay = DateTime.Today;
                                     DebugLog("時間到開始重開");
                                     Step = 30;
                                 }
@@ -300,7 +303,12 @@ namespace SMUpdate
                             FileTool.CreatDir(UnZipPath);
                         }
                         UnZipClass _UnZipClass = new UnZipClass();
-                        _UnZipClass.UnZip(OutZipPathName, UnZipPath);
+                        if (!_UnZipClass.UnZip(OutZipPathName, UnZipPath))
+                        {
+                            DebugLog("Zip Fail");
+                            Step = 0;
+                            break;
+                        }
                         DebugLog("Zip Done==========================");
                         Thread.Sleep(1000);
                         Step = 22;
@@ -355,8 +363,10 @@ namespace SMUpdate
                         Thread.Sleep(1000);
                         break;
                     case 24:
-                        FileTool.DirCopy(UnZipPath + "\\SolarMon", StartPath);
-                        DebugLog("Copy Done==========================");
+                        if (FileTool.DirCopy(UnZipPath + "\\SolarMon", StartPath))
+                            DebugLog("Copy Done==========================");
+                        else
+                            DebugLog("Copy Fail!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!");
                         Step = 25;
                         break;
                     case 25:

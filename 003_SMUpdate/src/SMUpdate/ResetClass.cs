@@ -10,6 +10,7 @@ namespace SMUpdate
         private Thread MyThread;
         protected bool Runing = false;
         int Step = 0;
+        DateTime ResetDay; // the day of the last nightly restart
         String StartPath=AppDomain.CurrentDomain.BaseDirectory;
 
         public void Start()
@@ -50,8 +51,10 @@ namespace SMUpdate
 
                         if (Now.Hour == 23)
                         {
-                            if (DateTime.Now.Minute == 30)
+                            // From 23:30 on, once a day: a check that drifts past minute 30 still restarts.
+                            if (DateTime.Now.Minute >= 30 && ResetDay != Now.Date)
                             {
+                                ResetDay = Now.Date;
                                 DebugLog("時間到開始重開");
                                 Step = 1;
                             }

@@ -4,8 +4,8 @@ namespace SMUpdate
 {
     public class UnZipClass
     {
-        //解壓縮
-        public void UnZip(String ZipFile, String OutPath)
+        //解壓縮: false when the archive could not be read or written out whole
+        public bool UnZip(String ZipFile, String OutPath)
         {
             try
             {
@@ -15,14 +15,16 @@ namespace SMUpdate
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                return false;
             }
+            return true;
 
             
         }
         //執行解壓
         private void DoZip(string ZipFile, string OutPath)
         {
-            ICSharpCode.SharpZipLib.Zip.ZipInputStream s = 
+            using ICSharpCode.SharpZipLib.Zip.ZipInputStream s = 
                 new ICSharpCode.SharpZipLib.Zip.ZipInputStream(System.IO.File.OpenRead(ZipFile));
             
             string baseDir = System.IO.Path.GetFullPath(OutPath + "\\");
@@ -43,7 +45,7 @@ namespace SMUpdate
 
                 if (fileName != String.Empty)
                 {
-                    System.IO.FileStream streamWriter = System.IO.File.Create(entryPath);
+                    using System.IO.FileStream streamWriter = System.IO.File.Create(entryPath);
                     Console.WriteLine(OutPath + "\\" + theEntry.Name);
                     int size = 2048;
                     byte[] data = new byte[2048];

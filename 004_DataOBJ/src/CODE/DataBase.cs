@@ -36,7 +36,9 @@ namespace CODE
         {
             try
             {
-                // Data Source is the file name given to Init.
+                // Data Source is the file name given to Init. An open connection is closed first,
+                // because its connection string cannot be set while open.
+                conn.Close();
                 conn.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + MyDataBaseName + ";";
                 conn.Open();
                 IsConnect = true;
@@ -159,17 +161,12 @@ namespace CODE
                 }
 
 
-            // Built by text replacement. Replace also hits these words wherever they appear in
-            // earlier substituted values, so the replacement order matters.
-            string myCmd = "ALTER TABLE [TableName] ADD ColName Type DEFAULT DefaultVal";
-            myCmd = myCmd.Replace("TableName", TableName);
-            myCmd = myCmd.Replace("ColName", ColName);
-            myCmd = myCmd.Replace("Type", Type);
+            // Built by one format, so a name holding a placeholder word is taken as it is.
+            string myCmd = "ALTER TABLE [{0}] ADD {1} {2} DEFAULT {3}";
             // An empty default removes the whole DEFAULT clause.
             if (DefaultVal.Equals(""))
-                myCmd = myCmd.Replace("DEFAULT DefaultVal", "");
-            else
-                myCmd = myCmd.Replace("DefaultVal", DefaultVal);
+                myCmd = myCmd.Replace("DEFAULT {3}", "");
+            myCmd = string.Format(myCmd, TableName, ColName, Type, DefaultVal);
 
 
             OleDbCommand myaccessCommand = new OleDbCommand(myCmd, conn);
@@ -199,13 +196,9 @@ namespace CODE
                 DataTable columns = conn.GetSchema("columns", new string[] { null, null, TableName });
                 for (int i = 0; i < columns.Rows.Count; i++)
                 {
-                    for (int k = 0; k < columns.Columns.Count; k++)
-                    {
-                        // Every schema field is compared, not only the column name, so a match in
-                        // any field returns true.
-                        if (columns.Rows[i][k].ToString().Equals(ColName))
-                            return true;
-                    }
+                    // Only the column name is compared.
+                    if (columns.Rows[i]["COLUMN_NAME"].ToString().Equals(ColName))
+                        return true;
                 }
                 return false;
             }

@@ -104,9 +104,9 @@ namespace CODE
         { 
             try
             {
-                // File.Move throws if the destination exists, so any existing destination file is
-                // deleted first.
-                if (File.Exists(DstFile) == true)//檢查如果目的地結果檔已存在
+                // File.Move throws if the destination exists, so an existing destination file is
+                // deleted first, but only when there is a source to take its place.
+                if (File.Exists(DstFile) == true && File.Exists(SrcFile) == true)//檢查如果目的地結果檔已存在
                 {
                     File.Delete(DstFile);//清除已存在目的地結果檔
                 }

@@ -51,6 +51,9 @@ namespace ConnectOBJ
                     DisConnect();
                 }
 
+                // The socket of an earlier attempt that never connected is closed, not left open.
+                if (SocketObj != null)
+                    SocketObj.Close();
                 SocketObj = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
                 // Non-blocking connect. The result is sampled after a fixed 200 ms, so a peer that

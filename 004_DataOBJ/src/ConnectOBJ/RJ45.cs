@@ -29,6 +29,8 @@ namespace ConnectOBJ
         {
             if (IsConnect)
                 DisConnect();
+            if (RJSocket != null)
+                RJSocket.Close();
              RJSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             // Send and receive time out after 480 * 10 = 4800 ms.
             RJSocket.ReceiveTimeout = 480 * 10;
@@ -71,6 +73,8 @@ namespace ConnectOBJ
             IsSetting = false;
             RJSocket.Close();
             RJSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);            
+            RJSocket.ReceiveTimeout = 480 * 10;
+            RJSocket.SendTimeout = 480 * 10;
         }
 
         /// <summary>
@@ -117,11 +121,11 @@ namespace ConnectOBJ
         /// <param name="Command">Instructions</param>
         public override bool SetCommand(byte[] Command, bool InShoundReceive)
         {
-            bool flag = true ;
+            bool flag = false ;
             try
             {                
                 ShouldReceive = InShoundReceive;
-                // When not connected nothing is sent, yet true is returned.
+                // When not connected nothing is sent and false is returned.
                 if (IsConnect)
                 {
                     RJSocket.Send(Command);

@@ -136,6 +136,9 @@ namespace ConnectOBJ
 
         public override void DisConnect()
         {
+            // A port that could not be built is left null: there is nothing to close.
+            if (port == null)
+                return;
             if (port.IsOpen)
             {
                 try

@@ -74,7 +74,7 @@ namespace DataOBJ
 
         /// <summary>
         /// This has no try block, so any conversion or SQL failure propagates and the connection is
-        /// left as it was. It also needs conn already open.
+        /// left as it was. conn is opened here if closed.
         /// </summary>
         public override void ClearDBData(string RetentionDays)
         {
@@ -83,6 +83,10 @@ namespace DataOBJ
             int TimeCountDays = Convert.ToInt16(RetentionDays);
             DateTime Dt = DateTime.Now.AddDays(-TimeCountDays);
             string SqlCmdstr = "";
+            if (conn.State == ConnectionState.Closed)
+            {
+                conn.Open();
+            }
                 SqlCmdstr = "Delete From " + MyTableName + " Where Format(date, 'yyyy/MM/dd')<'" + Dt.ToString("yyyy/MM/dd") + "'";
                 OleDbCommand cmd0 = new OleDbCommand(SqlCmdstr, conn);
                 int n0 = cmd0.ExecuteNonQuery();
@@ -277,7 +281,7 @@ namespace DataOBJ
             T_OutputPower = Receive[0]/100;
             // The total is combined from two 16-bit halves. For example, high 2 and low 100 give
             // 2*65536+100 = 131172.
-            T_TotalOutputPower = Receive[1] * 65536 + Receive[2]; 
+            T_TotalOutputPower = (double)Receive[1] * 65536 + Receive[2]; 
         }
         #endregion
         /// <summary>

@@ -18,8 +18,8 @@ namespace Privinix
         public OneTcpUser(Socket InSocket)
         {
             MySocket = InSocket;
-            // Every client owns a fixed 1024-byte buffer; a message longer than that arrives split
-            // across several events.
+            // Every read takes up to 1024 bytes; a message longer than that arrives split across
+            // several events, each with the bytes received.
             MySocket.BeginReceive(ByteData, 0, ByteData.Length, SocketFlags.None, new AsyncCallback(OnReceive), MySocket);
         }
         //接收
@@ -28,12 +28,14 @@ namespace Privinix
             try
             {
                 // A zero-length read means the client closed: it is removed, not read again.
-                if (MySocket.EndReceive(ar) == 0)
+                int Count = MySocket.EndReceive(ar);
+                if (Count == 0)
                 {
                     MySocket.Close();
                     RemoveMeEvent(this);
                     return;
                 }
+                Array.Resize(ref ByteData, Count);
                 ReceiveDataEvent(this, ByteData);
                 // A fresh buffer is allocated so the handler can keep the previous array without
                 // it being overwritten by the next read.
@@ -47,6 +49,7 @@ namespace Privinix
                 Console.WriteLine(ex.Message);
 
                 // 發生錯誤，從 TCP Server 中移除自己
+                MySocket.Close();
                 RemoveMeEvent(this);
             }
 

@@ -50,7 +50,7 @@ namespace Privinix
         //關閉 Socket
         public void StopService()
         {
-            ServerSocket.EndAccept(null);
+            ServerSocket.Close();
         }
         //OnAccept
         private void OnAccept(IAsyncResult ar)
@@ -58,6 +58,9 @@ namespace Privinix
             try
             {
                 Socket NewClientSocket = ServerSocket.EndAccept(ar);
+                // Accept is re-armed before the new client is registered, so a failure there does
+                // not stop further clients.
+                ServerSocket.BeginAccept(new AsyncCallback(OnAccept), null);
                 //連進來一個新的Socket
 
                 OneTcpUser TempUser = new OneTcpUser(NewClientSocket);
@@ -66,11 +69,7 @@ namespace Privinix
                 //移除TCPClien資料       
                 TempUser.RemoveMeEvent += new RemoveMeDelagte(TempUser_RemoveMeEvent);
                 //List加入TCPclient
-                AllUser.Add(TempUser);
-
-                // Accept is re-armed only after the new client is registered; if anything above
-                // throws, no further clients are accepted.
-                ServerSocket.BeginAccept(new AsyncCallback(OnAccept), null);
+                lock (AllUser) AllUser.Add(TempUser);
 
                 Console.Write("User Connected.");
             }
@@ -82,9 +81,8 @@ namespace Privinix
         //移除TCP Client資料
         private void TempUser_RemoveMeEvent(OneTcpUser TcpUser)
         {
-            // Runs on a socket callback thread while other callbacks may touch the same list, so
-            // adds, removes and sends can overlap.
-            AllUser.Remove(TcpUser);
+            // Runs on a socket callback thread; the list is locked against adds and sends.
+            lock (AllUser) AllUser.Remove(TcpUser);
         }
         //顯示LOG
         private void ShowLog(String Msg)
@@ -94,16 +92,15 @@ namespace Privinix
         //收到資料觸發
         private void WinSockReceiveEvent(OneTcpUser TcpUser, Byte[] Data)
         {
-            // Throws if nobody subscribed; here every received buffer is forwarded whole, 1024
-            // bytes, regardless of how many bytes actually arrived.
+            // Throws if nobody subscribed; Data holds the bytes that arrived.
             ReceiveDataEvent(TcpUser, Data);
         }
         
         //傳送資料到指定的TCP clients
         public void SendDataToAllUser(Byte[] Data)
         {
-            // A client removed during this loop changes the list and ends the enumeration with an
-            // exception.
+            // The list is locked, so a client added or removed meanwhile waits for the loop.
+            lock (AllUser)
             foreach (OneTcpUser TempUser in AllUser)
             {
                 TempUser.Sned(Data);

@@ -106,9 +106,8 @@ namespace SolarMonConsole
         }
 
         /// <summary>
-        /// Reads one lifetime total per line, in inverter order. A missing line, a non-number or a
-        /// value above 32767 (the Int16 limit) becomes 0, and a file with fewer lines than
-        /// inverters leaves the rest at 0.
+        /// Reads one lifetime total per line, in inverter order. A missing line or a non-number
+        /// becomes 0, and a file with fewer lines than inverters leaves the rest at 0.
         /// </summary>
         private int[] ReadTempTotalOutputPower() {
             string myFileName = @"\TempTotalOutputPower.set";
@@ -124,7 +123,7 @@ namespace SolarMonConsole
             int[] strInt = new int[InverterCount];
             for (int i = 0; i < strInt.Length; i++) {
                 try {
-                    strInt[i] = Convert.ToInt16(AStr[i]);
+                    strInt[i] = Convert.ToInt32(AStr[i]);
                 }
                 catch(Exception) {
                     strInt[i] = 0;
@@ -519,9 +518,7 @@ namespace SolarMonConsole
                                             }
                                             
                                             if (WebServ != null) {
-                                                if (ConnectStatus[i]) {
-                                                    everyInverter[0] = measur[0];
-                                                } 
+                                                everyInverter[0] = ConnectStatus[i] ? measur[0] : 0;
                                                 everyInverter[1] = measur[17];
                                                 everyInverter[2] = measur[18];
                                                 WebServ.SetOutputPowerDate(everyInverter, i+1);
@@ -1206,7 +1203,7 @@ namespace SolarMonConsole
                 string query = "select * from " + tableName + "H where Format(date, 'yyyy/mm/dd') like '" + DTime.ToString("yyyy/MM/dd") + "'";
                 adapter = new OleDbDataAdapter(query, conn);
                 ds = new DataSet();
-                adapter.Fill(ds, tableName);
+                try { adapter.Fill(ds, tableName); } finally { conn.Close(); }
                 int rowCount = ds.Tables[0].Rows.Count;
                 int colCount = ds.Tables[0].Columns.Count;
                 string[,] cells = new string[0, 0];
@@ -1317,15 +1314,12 @@ namespace SolarMonConsole
                         ulong totalPower = Convert.ToUInt64(cells[u, 19]);
                         int totalPowerInt = Convert.ToInt32(totalPower);
                         if (firstPower == 0) {
-                            // This N/A keeps its own quote and comma and so renders differently
-                            // from the other N/A cells.
-                            cells[u, 24] = ",\"N/A\"";
+                            cells[u, 24] = "N/A";
                         } else if (MachinekWArray[MachIndex] == 0) {
-                            cells[u, 24] = ",\"N/A\"";
+                            cells[u, 24] = "N/A";
                         } else {
-                            // Hourly yield uses the live total rather than the total in the row,
-                            // so every row of the file shows the same value.
-                            double yield = (MachineData[MachIndex].TotalOutPower - firstPower) / (MachinekWArray[MachIndex] / 1000d);
+                            // Hourly yield uses the total in the row.
+                            double yield = (totalPowerInt - firstPower) / (MachinekWArray[MachIndex] / 1000d);
                             cells[u, 24] = yield.ToString();
                         }
                         cells[u, 25] = (totalPower * Convert.ToDouble(SaveCo2)).ToString("0.##");
@@ -1590,9 +1584,8 @@ namespace SolarMonConsole
                     } else if (IllData[0].Illumination == 0f) {
                         efficiency = "N/A";
                     } else {
-                        // sums was reset after the last averaged hour, so this uses whatever the
-                        // loop left in it.
-                        efficiency = (sums[3] * 1000f / (kWp * Convert.ToDouble(IllData[0].Illumination))).ToString();
+                        // The hour's average output.
+                        efficiency = (output * 1000f / (kWp * Convert.ToDouble(IllData[0].Illumination))).ToString();
                     }
                     hours[t, 30] = efficiency;
                 }
@@ -1706,7 +1699,7 @@ namespace SolarMonConsole
             conn.Open();
             adapter = new OleDbDataAdapter(query, conn);
             ds = new DataSet();
-            adapter.Fill(ds, tableName);
+            try { adapter.Fill(ds, tableName); } finally { conn.Close(); }
             int rowCount = ds.Tables[0].Rows.Count;
             int colCount = ds.Tables[0].Columns.Count;
             string[,] cells = new string[0, 0];
@@ -2592,9 +2585,9 @@ namespace SolarMonConsole
                     string GetPhoneNum = AESettingData[47];
                     string SMSSerialNumber;
                     if (status == "H") {
-                        SMSSerialNumber = GetSE[1].Replace(" ", "_");
+                        SMSSerialNumber = MachName + "_" + GetSE[1].Replace(" ", "_");
                     } else {
-                        SMSSerialNumber = GetSE[1].Replace(" ", "_") + "_Recovery";
+                        SMSSerialNumber = MachName + "_" + GetSE[1].Replace(" ", "_") + "_Recovery";
                     }
                     if (GetStext.Length == 2) {
                         SenSMS(GetStext[0], GetSAccount[0], GetSAccount[1], SMSSerialNumber, GetPhoneNum, GetStext[1]);
@@ -2609,9 +2602,9 @@ namespace SolarMonConsole
                 if (GetE[0] == "True") {
                     string MailBody = "";
                     if (status == "H") {
-                        MailBody = GetE[1];
+                        MailBody = MachName + " " + GetE[1];
                     } else {
-                        MailBody = GetE[1] + " Recovery";
+                        MailBody = MachName + " " + GetE[1] + " Recovery";
                     }
                     //---------------
                     string ET = AESettingData[0];
@@ -2695,7 +2688,7 @@ namespace SolarMonConsole
                 MachineIndex = 1;                
                 // A count above 32767 throws, because Convert.ToInt16 is used.
                 InverterCount = Convert.ToInt16(ConfigSection[0]); 
-                TempTotalOutputPower = new int[InverterCount];
+                TempTotalOutputPower = ReadTempTotalOutputPower();
 
                 TemCount = Convert.ToInt16(ConfigSection[1]);
                 IllCount = Convert.ToInt16(ConfigSection[2]);

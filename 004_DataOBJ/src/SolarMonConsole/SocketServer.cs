@@ -79,8 +79,8 @@ namespace SocketServer
         {
             try
             {
-                // The reply ends at the first zero byte; with no zero, all 1024 bytes are decoded.
-                int count = 1024;
+                // The reply ends at the first zero byte; with no zero, all received bytes are decoded.
+                int count = Data.Length;
                 for (int i = 0; i < Data.Length; i++)
                 {
                     if (Data[i] == 0)

@@ -60,12 +60,6 @@ namespace WebService
         {
             try
             {
-           
-                // The total row is cleared before being re-summed below, otherwise every call
-                // would add onto the previous total.
-                OutpowerData[0, 0] = 0.0f;
-                OutpowerData[0, 1] = 0.0f;
-                OutpowerData[0, 2] = 0.0f;
 
                 // When both counter words are zero, the last saved total is used instead, split as
                 // a high word (value / 65536) and low word (value % 65536); e.g. 131077 gives 2
@@ -89,11 +83,14 @@ namespace WebService
 
                 for (int i = 0; i < 3; i++)
                 {
+                    // The total row is the sum of all inverter rows, column by column. It is summed
+                    // apart and set at once, so a page never reads it cleared or half summed.
+                    float Sum = 0.0f;
                     for (int j = 1; j < OutpowerData.GetLength(0); j++)
                     {
-                        // The total row is the sum of all inverter rows, column by column.
-                        OutpowerData[0, i] += OutpowerData[j, i];
+                        Sum += OutpowerData[j, i];
                     }
+                    OutpowerData[0, i] = Sum;
                 }
             }
             catch { }
@@ -167,7 +164,7 @@ namespace WebService
                 workerThread = new Thread(new ThreadStart(Run));
                 workerThread.Start();
             }
-            catch { return false; }
+            catch { if (ServerSocket != null) ServerSocket.Close(); return false; }
             return true;
         }
 

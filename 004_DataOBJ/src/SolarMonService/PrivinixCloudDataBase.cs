@@ -179,11 +179,6 @@ namespace SolarMonService
 			}
 
             Values += "'" + SaveSumData[18].ToString() + "'";
-			//====Clear===
-			for (int i = 0; i <= 18; i++)
-			{
-				SaveSumData[i] = 0;
-			}
             string SqlCmd = "";
 
             SqlCmd = "Insert Into [InverterDataH] ([InverterID],[LogTime],[OutputPower],[ACVolPhaseA],[ACVolPhaseB],[ACVolPhaseC],[ACFrequency],[ACOutputCurrentA],[ACOutputCurrentB],[ACOutputCurrentC],[DC1InputVol],[DC2InputVol],[DC1InputCurrent],[DC2InputCurrent],[DCBusPositiveVol],[DCBusNegativeVol],[InternalTemper],[HeatSinkTemper],[InputPowerA],[InputPowerB],[TotalOutputPower]) ";
@@ -207,6 +202,11 @@ namespace SolarMonService
 			finally
 			{
 				Comm.Dispose();
+			}
+			//====Clear=== only once the hour is stored, so a failed insert keeps its sums.
+			for (int i = 0; i <= 18; i++)
+			{
+				SaveSumData[i] = 0;
 			}
 
             return true;
@@ -447,9 +447,11 @@ namespace SolarMonService
             try
             {
                 JetEngine jet = new JetEngineClass();
+                // A temp file left by an earlier failed run would make CompactDatabase fail.
+                File.Delete(tempPath);
                 jet.CompactDatabase(oldPath, newPath);
-                // Temp and copy files are kept when an error occurs, and the next run overwrites
-                // the copy.
+                // Temp and copy files are kept when an error occurs, and the next run replaces
+                // both.
                 File.Copy(tempPath, path, true);
                 File.Delete(tempPath);
                 File.Delete(copyPath);
