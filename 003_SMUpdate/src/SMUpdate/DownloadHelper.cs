@@ -111,7 +111,7 @@ namespace SMUpdate
            readSize = httpWebStream.Read(btemp, 0, btemp.Length);//實際讀取
                 TotalSize += readSize;
 
-                Precent = (float)((TotalSize / fileLength) * 100);
+                if (fileLength > 0) Precent = (float)((TotalSize / fileLength) * 100);
 
                 Rate += readSize;
 
