@@ -80,6 +80,9 @@ namespace SMUpdate.Tests
         public void NewerVersionIsDownloadedCopiedAndProgramsRestarted()
         {
             Serve("1.0.1", false);
+            // With the web page on, the stopped service must still end for the copy to go on.
+            string Config = Path.Combine(Dir, "Config.set");
+            File.WriteAllText(Config, File.ReadAllText(Config).Replace(",NT,False,", ",NT,True,"));
             StartServiceAndUI();
             int OldService = ServicePid(), OldUI = UI()[0];
             Programs.Start("mono", "SMUpdate.exe", Dir);

@@ -162,6 +162,9 @@ namespace WebService
                 ServerSocket.Bind(EndPoint);
                 ServerSocket.Listen(1024);
                 workerThread = new Thread(new ThreadStart(Run));
+                // A background thread, so a stopped service's process can end while it waits in
+                // Accept.
+                workerThread.IsBackground = true;
                 workerThread.Start();
             }
             catch { if (ServerSocket != null) ServerSocket.Close(); return false; }
