@@ -35,7 +35,6 @@ namespace Privinix
                         AssInstaller.Rollback(savedState); //失敗時還原
                         throw;
                     }
-                    AssInstaller.Dispose(); //釋放資源
 
                     return true;
                 }
@@ -161,8 +160,6 @@ namespace Privinix
                 {
                     return true;
                 }
-
-                sc.Dispose();
             }
 
             return false;

@@ -61,12 +61,8 @@ namespace SMUpdate
                             break;
                         }
                     }
-
-                    streamWriter.Close();
                 }
             }
-
-            s.Close();
         } 
     }
 }

@@ -87,7 +87,6 @@ namespace SolarMonConsole
         private void Init() {
             ConfigData = readConfig();
             AESettingData = readAESetting();
-            TempTotalOutputPower = ReadTempTotalOutputPower();
             InitDBJbus();
             TotalOPowerSaveInJBUS();
         }
@@ -118,8 +117,7 @@ namespace SolarMonConsole
                 AStr = File.ReadAllLines(PrePath + myFileName, thisEncode);
             }
 
-            // Sized from InverterCount, which readConfig must have set first. Init keeps that
-            // order.
+            // Sized from InverterCount; readConfig calls this once it has set the count.
             int[] strInt = new int[InverterCount];
             for (int i = 0; i < strInt.Length; i++) {
                 try {
@@ -1226,7 +1224,6 @@ namespace SolarMonConsole
                         }
                     }
                 }
-                conn.Close();
                 //-----溫度-----
                 conn = null;
                 adapter = null;
@@ -1716,7 +1713,6 @@ namespace SolarMonConsole
                     }
                 }
             }
-            conn.Close();
             //-----溫度-----
             conn = null;
             adapter = null;
