@@ -97,7 +97,7 @@ namespace InstallClass
                         }
                         // Retries every second, for up to a minute, until the delete succeeds or the
                         // folder is gone, so locked files hold up uninstall until they are released.
-                        int Tries = 0;
+                        int tries = 0;
                         while (true)
                         {
                             string dataPath = rootDir + @"\DataBase";
@@ -109,7 +109,7 @@ namespace InstallClass
                                 }
                                 catch
                                 {
-                                    if (++Tries >= 60)
+                                    if (++tries >= 60)
                                         break;
                                     Thread.Sleep(1000);
                                     continue;
@@ -152,11 +152,11 @@ namespace InstallClass
             try
             {
                 // Every process named SolarUI is closed, one per logged-on user.
-                Process[] myproc = ProcessNames.ByName("SolarUI");
-                foreach (Process tt in myproc)
+                Process[] processes = ProcessNames.ByName("SolarUI");
+                foreach (Process process in processes)
                 {
-                    tt.CloseMainWindow();
-                    tt.Kill();
+                    process.CloseMainWindow();
+                    process.Kill();
                     GC.Collect();
                 }
             }
@@ -171,10 +171,10 @@ namespace InstallClass
         /// </summary>
         private void RemoveReg()
         {
-            RegistryKey aa = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
+            RegistryKey runKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
             // Passing false means an already missing value does not throw.
-            aa.DeleteValue("SolarMon", false);
-            aa.Close();
+            runKey.DeleteValue("SolarMon", false);
+            runKey.Close();
         }
 
         /// <summary>
@@ -218,7 +218,7 @@ namespace InstallClass
             myCmd.StandardInput.WriteLine("exit");
             // Reading to the end waits for cmd to exit, so the service is unregistered before this
             // method returns.
-            string result = myCmd.StandardOutput.ReadToEnd();
+            myCmd.StandardOutput.ReadToEnd();
             myCmd.Close();
 
 
@@ -234,10 +234,10 @@ namespace InstallClass
             // folder.
             string targetPath = Context != null ? Context.Parameters["assemblypath"] : GetType().Assembly.Location;
             string path = Path.GetDirectoryName(targetPath);
-            RegistryKey aa = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run",true);
+            RegistryKey runKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run",true);
             // Starts the client at logon for all users and gives uninstall the install folder.
-            aa.SetValue("SolarMon", path + @"\SolarUI.exe");
-            aa.Close();
+            runKey.SetValue("SolarMon", path + @"\SolarUI.exe");
+            runKey.Close();
 
         }
     }
