@@ -28,7 +28,7 @@ namespace SolarUI
             LoadSettingHelper Setting = new LoadSettingHelper(Application.StartupPath);
             if (Setting.LoadSetting() != 0)
                 return;
-            foreach (LoadSettingHelper.MahcineSetting Machine in Setting.AllMachineSetting)
+            foreach (LoadSettingHelper.MachineSetting Machine in Setting.AllMachineSetting)
             {
                 InverterSetting Inverter = new InverterSetting();
                 Inverter.Init();
@@ -41,7 +41,7 @@ namespace SolarUI
                 InverterPanels.Add(Inverter);
             }
             RealTimeInverterCount = InverterPanels.Count;
-            foreach (LoadSettingHelper.MahcineSetting Machine in Setting.AllTemperatureSetting)
+            foreach (LoadSettingHelper.MachineSetting Machine in Setting.AllTemperatureSetting)
             {
                 TemperSetting Temper = new TemperSetting();
                 Temper.Init();
@@ -49,7 +49,7 @@ namespace SolarUI
                 Fill(Temper.panel1, Temper.TextBox1, Temper.CombBox1, Temper.CombBox2, Temper.TextBox2, Temper.TextBox3, Temper.Button1, Machine);
                 TemperPanels.Add(Temper);
             }
-            foreach (LoadSettingHelper.MahcineSetting Machine in Setting.AllIlluminationSetting)
+            foreach (LoadSettingHelper.MachineSetting Machine in Setting.AllIlluminationSetting)
             {
                 IllSetting Ill = new IllSetting();
                 Ill.Init();
@@ -63,7 +63,7 @@ namespace SolarUI
         /// Shows one device's name, link, port or IP and ID in its panel and stacks the panel
         /// under the previous one.
         /// </summary>
-        private void Fill(Panel panel, TextBox Name, ComboBox Link, ComboBox Port, TextBox IP, TextBox ID, Button Close, LoadSettingHelper.MahcineSetting Machine)
+        private void Fill(Panel panel, TextBox Name, ComboBox Link, ComboBox Port, TextBox IP, TextBox ID, Button Close, LoadSettingHelper.MachineSetting Machine)
         {
             panel.Location = new Point(5, NextTop + 5);
             panel.Size = new Size(495, 100);

@@ -3,5 +3,5 @@ namespace ConnectTest.Function
   /// <summary>
   /// Passes the OneMachine that was clicked.
   /// </summary>
-  public delegate void MyCliclDelgate(OneMachine OM);
+  public delegate void MyClickDelegate(OneMachine Machine);
 }

@@ -26,40 +26,40 @@ namespace Privinix
         /// </summary>
         public void AddMem(int Adress,int Len)
         {
-           MemClass End = new MemClass();
-           End.StartAdress = Adress;
-           End.EndAdress = End.StartAdress + Len;
-           End.Mem = new byte[Len*2];
-           List_Mem.Add(End);
+           MemClass Block = new MemClass();
+           Block.StartAdress = Adress;
+           Block.EndAdress = Block.StartAdress + Len;
+           Block.Mem = new byte[Len*2];
+           List_Mem.Add(Block);
         }
                         
         public void SetMem(int Adress, byte[] InMem)
         {
-            MemClass ss = FindMem(Adress);
+            MemClass Block = FindMem(Adress);
             // Register offsets are doubled to get byte offsets. Address 0x19 in a block starting
             // at 0 maps to byte 50.
-            int OffSet = (Adress - ss.StartAdress) * 2;
+            int OffSet = (Adress - Block.StartAdress) * 2;
             for(int i=0;i<InMem.Length;i++)
             {
-                ss.Mem[OffSet + i] = InMem[i];
+                Block.Mem[OffSet + i] = InMem[i];
             }            
         }
 
         public byte[] GetMem(int Adress, int Len)
         {
-            MemClass ss = FindMem(Adress);
-            int OffSet = (Adress - ss.StartAdress) * 2;
+            MemClass Block = FindMem(Adress);
+            int OffSet = (Adress - Block.StartAdress) * 2;
             byte[] Back = new byte[Len * 2];
             for (int i = 0; i < Len*2 ; i++)
             {
-                Back[i] = ss.Mem[OffSet+i];
+                Back[i] = Block.Mem[OffSet+i];
             }
             return Back;
         }
 
         /// <summary>
         /// Returns the first block whose range contains the address, or null after logging to the
-        /// console. Every caller then reads ss.StartAdress without a check.
+        /// console. Every caller then reads Block.StartAdress without a check.
         /// </summary>
         MemClass FindMem(int Adress)
         {
@@ -99,8 +99,8 @@ namespace Privinix
         /// </summary>
         public void SetJbusMem(int Adress, byte[] InMem)
         {
-            MemClass ss = FindMem(Adress);
-            int OffSet = (Adress - ss.StartAdress) * 2;
+            MemClass Block = FindMem(Adress);
+            int OffSet = (Adress - Block.StartAdress) * 2;
             int Len = InMem[2];
             // A single count byte cannot express 256, so a frame of exactly 261 bytes is treated
             // as carrying 256 data bytes.
@@ -108,80 +108,80 @@ namespace Privinix
             
             // Copies nothing when either the block or the frame is too short, so a short frame
             // leaves the memory unchanged and raises no error.
-            if (ss.Mem.Length >= (OffSet + Len) && InMem.Length >= (3 + Len))
+            if (Block.Mem.Length >= (OffSet + Len) && InMem.Length >= (3 + Len))
             {
                 for (int i = 0; i < Len; i++)
                 {
-                    ss.Mem[OffSet + i] = InMem[3 + i];
+                    Block.Mem[OffSet + i] = InMem[3 + i];
                 }
             }
         }
         public int GetWord(int Adress)
         {
-            MemClass ss = FindMem(Adress);
-            int OffSet = (Adress - ss.StartAdress) * 2;
-            return JbusTool.Jbus_GetWord(ss.Mem, OffSet);
+            MemClass Block = FindMem(Adress);
+            int OffSet = (Adress - Block.StartAdress) * 2;
+            return JbusTool.Jbus_GetWord(Block.Mem, OffSet);
         }
         public void SetWord(int Adress, int Val)
         {
-            MemClass ss = FindMem(Adress);
-            int OffSet = (Adress - ss.StartAdress) * 2;
-            JbusTool.Jbus_SetWord(ss.Mem, OffSet, Val);
+            MemClass Block = FindMem(Adress);
+            int OffSet = (Adress - Block.StartAdress) * 2;
+            JbusTool.Jbus_SetWord(Block.Mem, OffSet, Val);
         }
 
         public Int64 GetDoubleWord(int Adress)
         {
-            MemClass ss = FindMem(Adress);
-            int OffSet = (Adress - ss.StartAdress) * 2;
-            return JbusTool.Jbus_GetDoubleWord(ss.Mem, OffSet);
+            MemClass Block = FindMem(Adress);
+            int OffSet = (Adress - Block.StartAdress) * 2;
+            return JbusTool.Jbus_GetDoubleWord(Block.Mem, OffSet);
         }
 
         public void SetDoubleWord(int Adress, Int64 Val)
         {
-            MemClass ss = FindMem(Adress);
-            int OffSet = (Adress - ss.StartAdress) * 2;
-            JbusTool.Jbus_SetDoubleWord(ss.Mem, OffSet, Val);
+            MemClass Block = FindMem(Adress);
+            int OffSet = (Adress - Block.StartAdress) * 2;
+            JbusTool.Jbus_SetDoubleWord(Block.Mem, OffSet, Val);
         }
 
         public Int64 GetDoubleWordN(int Adress)
         {
-            MemClass ss = FindMem(Adress);
-            int OffSet = (Adress - ss.StartAdress) * 2;
-            return JbusTool.Jbus_GetDoubleWordN(ss.Mem, OffSet);
+            MemClass Block = FindMem(Adress);
+            int OffSet = (Adress - Block.StartAdress) * 2;
+            return JbusTool.Jbus_GetDoubleWordN(Block.Mem, OffSet);
         }
 
         public bool[] GetBool(int Adress)
         {
-            MemClass ss = FindMem(Adress);
-            int OffSet = (Adress - ss.StartAdress) * 2;
+            MemClass Block = FindMem(Adress);
+            int OffSet = (Adress - Block.StartAdress) * 2;
             bool[] Back = new bool[16];
-            JbusTool.Jbus_WordToBool(ss.Mem, OffSet, ref Back);
+            JbusTool.Jbus_WordToBool(Block.Mem, OffSet, ref Back);
             return Back;
         }
         public void SetBool(int Adress, int Index, bool Val)
         {
-            MemClass ss = FindMem(Adress);
-            int OffSet = (Adress - ss.StartAdress) * 2;
-            JbusTool.Jbus_SetBool(ss.Mem, OffSet, Index, Val);
+            MemClass Block = FindMem(Adress);
+            int OffSet = (Adress - Block.StartAdress) * 2;
+            JbusTool.Jbus_SetBool(Block.Mem, OffSet, Index, Val);
         }
         public void SetString(int Adress, string InString, int Len)
         {
-            MemClass ss = FindMem(Adress);
-            int OffSet = (Adress - ss.StartAdress) * 2;
-            JbusTool.Jbus_SetString(ss.Mem, OffSet, InString, Len);
+            MemClass Block = FindMem(Adress);
+            int OffSet = (Adress - Block.StartAdress) * 2;
+            JbusTool.Jbus_SetString(Block.Mem, OffSet, InString, Len);
         }
         public bool GetBool(int Adress, int Index)
         {
-            MemClass ss = FindMem(Adress);
-            int OffSet = (Adress - ss.StartAdress) * 2;
-            return JbusTool.Jbus_GetBool(ss.Mem, OffSet, Index);
+            MemClass Block = FindMem(Adress);
+            int OffSet = (Adress - Block.StartAdress) * 2;
+            return JbusTool.Jbus_GetBool(Block.Mem, OffSet, Index);
         }
         public string GetString(int Adress, int Len)
         {
-            MemClass ss = FindMem(Adress);
-            int OffSet = (Adress - ss.StartAdress) * 2;
+            MemClass Block = FindMem(Adress);
+            int OffSet = (Adress - Block.StartAdress) * 2;
             // Len is in registers and is doubled to get the byte length passed to Jbus_GetString.
-            return JbusTool.Jbus_GetString(ss.Mem, OffSet, Len * 2);
+            return JbusTool.Jbus_GetString(Block.Mem, OffSet, Len * 2);
         }
         /// <summary>
         /// Writes one file per block, named by appending the block's start address in uppercase hex
@@ -207,7 +207,7 @@ namespace Privinix
         /// each starting with its first address in hex. Every cell is a four-digit hex word
         /// followed by a comma.
         /// </summary>
-        public static void SaveMemToFile(byte[] JbusMem, string FileNmae,int StartAdress)
+        public static void SaveMemToFile(byte[] JbusMem, string FileName,int StartAdress)
         {
             string Text = "";
             Text = "Adress,";
@@ -222,15 +222,15 @@ namespace Privinix
                 }
                 Text += "0x" + Convert.ToString(JbusTool.Jbus_GetWord(JbusMem, i), 16).PadLeft(4, '0').ToUpper() + ",";
             }
-            FileTool.WriteFile(FileNmae, Text);
+            FileTool.WriteFile(FileName, Text);
         }
         /// <summary>
         /// Reads the layout that SaveMemToFile writes. Row n and column c map to byte offset
         /// (n-1)*32 + (c-1)*2, so the rows must stay 16 registers wide.
         /// </summary>
-        public static void ReadFileToMem(ref byte[] JbusMem, string FileNmae)
+        public static void ReadFileToMem(ref byte[] JbusMem, string FileName)
         {
-            string Text = FileTool.ReadFile(FileNmae);
+            string Text = FileTool.ReadFile(FileName);
             string[] Str_One_Array = Text.Split('\n');                             
             // The header is only checked when there are more than two lines. Shorter files are
             // parsed without the check.

@@ -10,7 +10,7 @@ namespace Privinix {
             public string PortOrIP;
             public string Setting;
         }
-        public struct MahcineSetting {
+        public struct MachineSetting {
             public int ID;
             public int Model;
             public string Name;
@@ -27,14 +27,14 @@ namespace Privinix {
         public int TemperatureCount = 0;
         public int illuminationCount = 0;
         public List<ConnectSetting> AllConnectSetting = new List<ConnectSetting>();
-        public List<MahcineSetting> AllMachineSetting = new List<MahcineSetting>();
-        public List<MahcineSetting> AllTemperatureSetting = new List<MahcineSetting>();
-        public List<MahcineSetting> AllIlluminationSetting = new List<MahcineSetting>();
+        public List<MachineSetting> AllMachineSetting = new List<MachineSetting>();
+        public List<MachineSetting> AllTemperatureSetting = new List<MachineSetting>();
+        public List<MachineSetting> AllIlluminationSetting = new List<MachineSetting>();
 
         public float SaveCO2 = 0;
         public float SaveForest = 0;
         public float SaveMoney = 0;
-        public string MontyUnit = "NT";
+        public string MoneyUnit = "NT";
         public string TitleName = ""; //安裝地點名稱
         public bool Mix = false; //是否為混合型
         public float kWp = 0; //太陽光電
@@ -59,7 +59,6 @@ namespace Privinix {
             AllIlluminationSetting.Clear();
 
             string[] AllLine;
-            List<string> Line = new List<string>();
             //載入設定值
             if (FileTool.CheckFileExits(Startpath + "\\" + "Config.set"))
                 AllLine = FileTool.ReadUTF8Line(Startpath + "\\" + "Config.set");
@@ -75,7 +74,7 @@ namespace Privinix {
                 SaveCO2 = Convert.ToSingle(AllData[4]); //儲存一度電 能減少多少Co2
                 SaveForest = Convert.ToSingle(AllData[10]); //儲存一度電 能減少多少二氧化碳 的 轉換成森林的公式 (每年15公斤)
                 SaveMoney = Convert.ToSingle(AllData[5]); //儲存一度電 能賺多少錢
-                MontyUnit = Convert.ToString(AllData[6]); //儲存貨幣單位
+                MoneyUnit = Convert.ToString(AllData[6]); //儲存貨幣單位
                 // Title text comes from field 11; fields are read by fixed position, so the first
                 // line needs at least 14 comma-separated fields or indexing throws.
                 TitleName = AllData[11]; //配置種類說明
@@ -106,7 +105,7 @@ namespace Privinix {
 
                 //讀入可能存在的COM定義
                 LoadConnect(AllLine);
-                //讀入所有MahcineSetting
+                //讀入所有MachineSetting
                 LoadMachine(AllLine);
                 //讀入所有TemperatureSetting
                 LoadTemperature(AllLine);
@@ -154,10 +153,10 @@ namespace Privinix {
             ConnectCount = AllConnectSetting.Count;
         }
         private void LoadMachine(string[] AllLine) {
-            MahcineSetting InData;
+            MachineSetting InData;
             for (int i = 0; i < MachineCount; i++) {
                 string[] AllData = AllLine[i + 1].Split(new char[] { ',' });
-                InData = new MahcineSetting();
+                InData = new MachineSetting();
                 InData.Name = AllData[0];
                 InData.Model = Convert.ToInt32(AllData[1]);
 
@@ -219,11 +218,11 @@ namespace Privinix {
 
 
         private void LoadTemperature(string[] AllLine) {
-            MahcineSetting InData;
+            MachineSetting InData;
             for (int i = 0; i < TemperatureCount; i++) {
                 // Temperature sensor lines come straight after the inverter lines.
                 string[] AllData = AllLine[i + 1 + MachineCount].Split(new char[] { ',' });
-                InData = new MahcineSetting();
+                InData = new MachineSetting();
                 InData.Name = AllData[0];
                 InData.Model = Convert.ToInt32(AllData[1]);
 
@@ -236,11 +235,11 @@ namespace Privinix {
         }
 
         private void LoadIllumination(string[] AllLine) {
-            MahcineSetting InData;
+            MachineSetting InData;
             for (int i = 0; i < illuminationCount; i++) {
                 // Irradiance sensor lines come after the inverter and temperature lines.
                 string[] AllData = AllLine[i + 1 + MachineCount + TemperatureCount].Split(new char[] { ',' });
-                InData = new MahcineSetting();
+                InData = new MachineSetting();
                 InData.Name = AllData[0];
                 InData.Model = Convert.ToInt32(AllData[1]);
 
