@@ -273,7 +273,7 @@ namespace SMUpdate
                         }
                         else if (MyDownloadHelper.Status == DownloadHelper.DownloadStatus.Downloading)
                         {
-                            DebugLog(MyDownloadHelper.Precent.ToString("0.0") + "% Speed: " + MyDownloadHelper.Speed.ToString("0.0") + "k");
+                            DebugLog(MyDownloadHelper.Percent.ToString("0.0") + "% Speed: " + MyDownloadHelper.Speed.ToString("0.0") + "k");
                         }
                         else if (MyDownloadHelper.Status == DownloadHelper.DownloadStatus.Fail)
                         {
@@ -394,15 +394,15 @@ namespace SMUpdate
                         if (FileTool.CheckFileExits(UnZipPath + "\\SMUpdate.exe"))
                         {
                             DebugLog("偵測需要更新 執行更新軟體");
-                            string resul =  ControlProcess.StartProcess(Path.Combine(UnZipPath, "SMUpdate.exe"),"pid"+Process.GetCurrentProcess().Id.ToString());
-                            if (resul.Equals("OK"))
+                            string Result = ControlProcess.StartProcess(Path.Combine(UnZipPath, "SMUpdate.exe"),"pid"+Process.GetCurrentProcess().Id.ToString());
+                            if (Result.Equals("OK"))
                             {
                                 DebugLog("啟動外部UPDATE成功");
                                 Step = 27;
                             }
                             else
                             {
-                                DebugLog("啟動外部UPDATE失敗!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!"+resul);
+                                DebugLog("啟動外部UPDATE失敗!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!"+Result);
                             }
 
                         }
@@ -531,7 +531,7 @@ namespace SMUpdate
                         }
                         else if (CloudDataDownloadHelper.Status == DownloadHelper.DownloadStatus.Downloading)
                         {
-                            DebugLog(CloudDataDownloadHelper.Precent.ToString("0.0") + "% Speed: " + CloudDataDownloadHelper.Speed.ToString("0.0") + "k");
+                            DebugLog(CloudDataDownloadHelper.Percent.ToString("0.0") + "% Speed: " + CloudDataDownloadHelper.Speed.ToString("0.0") + "k");
                         }
                         else if (CloudDataDownloadHelper.Status == DownloadHelper.DownloadStatus.Fail)
                         {
@@ -585,7 +585,7 @@ namespace SMUpdate
         }
         String CheckNetVersion(String InCheckVersionUrl)
         {
-            String Resault = "";
+            String Result = "";
             try
             {
                 HttpWebResponse httpWebResponse = (HttpWebResponse) GetResponseNoCache(InCheckVersionUrl);
@@ -594,14 +594,14 @@ namespace SMUpdate
                     using (StreamReader streamReader = new StreamReader(stream))
                     {
 
-                        Resault = streamReader.ReadToEnd();
+                        Result = streamReader.ReadToEnd();
                     }
                 }
 
 
 
 
-                return Resault;
+                return Result;
 
             }
             catch (Exception)

@@ -9,7 +9,7 @@ namespace SMUpdate
         {
             try
             {
-                DoZip(ZipFile, OutPath);
+                DoUnZip(ZipFile, OutPath);
               
             }
             catch (Exception ex)
@@ -22,15 +22,15 @@ namespace SMUpdate
             
         }
         //執行解壓
-        private void DoZip(string ZipFile, string OutPath)
+        private void DoUnZip(string ZipFile, string OutPath)
         {
-            using ICSharpCode.SharpZipLib.Zip.ZipInputStream s = 
+            using ICSharpCode.SharpZipLib.Zip.ZipInputStream zipStream = 
                 new ICSharpCode.SharpZipLib.Zip.ZipInputStream(System.IO.File.OpenRead(ZipFile));
             
             string baseDir = System.IO.Path.GetFullPath(OutPath + "\\");
 
             ICSharpCode.SharpZipLib.Zip.ZipEntry theEntry;
-            while ((theEntry = s.GetNextEntry()) != null)
+            while ((theEntry = zipStream.GetNextEntry()) != null)
             {
                 string entryPath = System.IO.Path.GetFullPath(OutPath + "\\" + theEntry.Name);
                 if (!entryPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
@@ -51,7 +51,7 @@ namespace SMUpdate
                     byte[] data = new byte[2048];
                     while (true)
                     {
-                        size = s.Read(data, 0, data.Length);
+                        size = zipStream.Read(data, 0, data.Length);
                         if (size > 0)
                         {
                             streamWriter.Write(data, 0, size);

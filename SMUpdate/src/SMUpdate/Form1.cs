@@ -119,26 +119,26 @@ namespace SMUpdate
         {
             int x = 0;
             int y = 0;
-            Rectangle maxb = Screen.PrimaryScreen.Bounds;
-            if ((maxb.Width == Screen.PrimaryScreen.WorkingArea.Width) &&
+            Rectangle ScreenBounds = Screen.PrimaryScreen.Bounds;
+            if ((ScreenBounds.Width == Screen.PrimaryScreen.WorkingArea.Width) &&
                 (Screen.PrimaryScreen.WorkingArea.Y == 0))
             {
                 x = Screen.PrimaryScreen.WorkingArea.Width - this.Size.Width;
                 y = Screen.PrimaryScreen.WorkingArea.Height - this.Size.Height;
             }
-            else if ((maxb.Height == Screen.PrimaryScreen.WorkingArea.Height) &&
+            else if ((ScreenBounds.Height == Screen.PrimaryScreen.WorkingArea.Height) &&
                 (Screen.PrimaryScreen.WorkingArea.X == 0))
             {
                 x = Screen.PrimaryScreen.WorkingArea.Width - this.Size.Width;
                 y = Screen.PrimaryScreen.WorkingArea.Height - this.Size.Height;
             }
-            else if ((maxb.Width == Screen.PrimaryScreen.WorkingArea.Width) &&
+            else if ((ScreenBounds.Width == Screen.PrimaryScreen.WorkingArea.Width) &&
                 (Screen.PrimaryScreen.WorkingArea.Y > 0))
             {
                 x = Screen.PrimaryScreen.WorkingArea.Width - this.Size.Width;
                 y = Screen.PrimaryScreen.WorkingArea.Y;
             }
-            else if ((maxb.Height == Screen.PrimaryScreen.WorkingArea.Height) &&
+            else if ((ScreenBounds.Height == Screen.PrimaryScreen.WorkingArea.Height) &&
                 (Screen.PrimaryScreen.WorkingArea.X > 0))
             {
                 x = Screen.PrimaryScreen.WorkingArea.X;

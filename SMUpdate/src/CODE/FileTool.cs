@@ -17,19 +17,19 @@ namespace CODE
         /// <returns>返回 創立結果</returns>
         public static bool CreatDir(String InPathName)
         {
-            DirectoryInfo IO = new DirectoryInfo(InPathName);
+            DirectoryInfo Info = new DirectoryInfo(InPathName);
 
 
-            if (IO.Exists != true)
+            if (Info.Exists != true)
             {
-                IO.Create();
+                Info.Create();
             }
 
             //刷新一次
-            IO.Refresh();
+            Info.Refresh();
 
 
-            return IO.Exists;
+            return Info.Exists;
         }
         
         /// <summary>
@@ -40,10 +40,10 @@ namespace CODE
         public static bool DelDir(String InPathName)
         {
 
-            DirectoryInfo IO = new DirectoryInfo(InPathName);
+            DirectoryInfo Info = new DirectoryInfo(InPathName);
 
 
-            if (IO.Exists == true)
+            if (Info.Exists == true)
             {
 
 
@@ -152,10 +152,10 @@ namespace CODE
         public static bool CheckDirExits(String InPathName)
         {
 
-            DirectoryInfo IO = new DirectoryInfo(InPathName);
+            DirectoryInfo Info = new DirectoryInfo(InPathName);
 
 
-            if (IO.Exists == true)
+            if (Info.Exists == true)
             {
 
 
@@ -249,12 +249,12 @@ namespace CODE
                 using (FileStream fs = new FileStream(InPathName, FileMode.Open))
                 {
 
-                    using (StreamReader sw = new StreamReader(fs, System.Text.Encoding.Default))
+                    using (StreamReader sr = new StreamReader(fs, System.Text.Encoding.Default))
                     {
 
-                        TmpStr = sw.ReadToEnd();
+                        TmpStr = sr.ReadToEnd();
 
-                        sw.Close();
+                        sr.Close();
 
                     }
 
@@ -278,12 +278,12 @@ namespace CODE
         public static bool DelFile(String InPathName)
         {
 
-            FileInfo IO = new FileInfo(InPathName);
+            FileInfo Info = new FileInfo(InPathName);
 
-            if (IO.Exists == true)
+            if (Info.Exists == true)
             {
 
-                IO.Delete();
+                Info.Delete();
 
                 return true;
 
@@ -379,10 +379,10 @@ namespace CODE
         public static bool CheckFileExits(String InPathName)
         {
 
-            FileInfo IO = new FileInfo(InPathName);
+            FileInfo Info = new FileInfo(InPathName);
 
 
-            if (IO.Exists == true)
+            if (Info.Exists == true)
             {
 
 

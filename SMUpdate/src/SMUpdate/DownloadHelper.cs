@@ -28,7 +28,7 @@ namespace SMUpdate
 
         protected double TotalSize = 0;//更新後檔案長@
         public Single Speed;
-        public Single Precent;
+        public Single Percent;
         public UInt32 DownloadTime;
 
 
@@ -49,7 +49,7 @@ namespace SMUpdate
 
         public void StartDownload()
         {
-            Precent = 0;
+            Percent = 0;
             Speed = 0;
             DownloadTime = 0;
             TotalSize = 0;
@@ -100,7 +100,7 @@ namespace SMUpdate
             
            fileLength = (int)httpWebResponse.ContentLength;
          System.IO.Stream httpWebStream = httpWebResponse.GetResponseStream();
-         byte[] btemp = new byte[8192];//每次讀寫位元數
+         byte[] buffer = new byte[8192];//每次讀寫位元數
            System.IO.FileStream fileStream =
         new System.IO.FileStream(SaveFile, System.IO.FileMode.Create, System.IO.FileAccess.Write);//創建下載檔案
            int readSize = 0;//一次讀寫資料量
@@ -108,10 +108,10 @@ namespace SMUpdate
             {
             do
             {
-           readSize = httpWebStream.Read(btemp, 0, btemp.Length);//實際讀取
+           readSize = httpWebStream.Read(buffer, 0, buffer.Length);//實際讀取
                 TotalSize += readSize;
 
-                if (fileLength > 0) Precent = (float)((TotalSize / fileLength) * 100);
+                if (fileLength > 0) Percent = (float)((TotalSize / fileLength) * 100);
 
                 Rate += readSize;
 
@@ -129,7 +129,7 @@ namespace SMUpdate
 
                 if (readSize > 0)
                 {
-                    fileStream.Write(btemp, 0, readSize);//寫檔案
+                    fileStream.Write(buffer, 0, readSize);//寫檔案
                 }
 
             }
@@ -185,7 +185,7 @@ namespace SMUpdate
             Console.WriteLine("IsFromCache? {0}", myResponse.IsFromCache);
 
             //資料流
-            return (System.Net.WebResponse)myResponse;
+            return myResponse;
         }
     }
 }

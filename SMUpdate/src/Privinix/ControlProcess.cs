@@ -124,18 +124,18 @@ namespace Privinix
         /// <returns></returns>
         static public bool KillProcess5Time(String Name)
         {
-            bool BoolL = false;
+            bool Killed = false;
             for (int i = 0; i < 5; i++)
             {
-                BoolL=KillProcess(Name);
-                if (BoolL == true)
+                Killed=KillProcess(Name);
+                if (Killed == true)
                 {
                     break;
                 }
                 Thread.Sleep(5000);
             }
 
-            return BoolL;
+            return Killed;
         }
 
         /// <summary>
