@@ -34,26 +34,24 @@ namespace SocketServer
         public static bool ConnectCorrect = true;
         public void ServerSendCommand(string Command)
         {
-            byte[] R;
-            byte[] O = new byte[Command.Length];
-            byte[] E = new byte[1];
-            E[0] = 0x0D;
-            R = E;
+            byte[] CommandBytes = new byte[Command.Length];
+            byte[] EndCode = new byte[1];
+            EndCode[0] = 0x0D;
 
             // One extra byte for the trailing carriage return, e.g. "ABC" becomes 41 42 43 0D.
-            byte[] D = new byte[Command.Length + 1];
+            byte[] SendBytes = new byte[Command.Length + 1];
 
             // ASCII encoding yields one byte per character, so the array length matches
             // Command.Length; non-ASCII characters become '?'.
-            O = System.Text.Encoding.ASCII.GetBytes(Command);
+            CommandBytes = System.Text.Encoding.ASCII.GetBytes(Command);
 
             //連線碼+結束碼
 
-            for (int x = 0; x < D.Length - 1; x++)
+            for (int x = 0; x < SendBytes.Length - 1; x++)
             {
-                D[x] = O[x];
+                SendBytes[x] = CommandBytes[x];
             }
-            D[Command.Length] = R[0];           
+            SendBytes[Command.Length] = EndCode[0];           
 
 
             ServerSendCom = Command;
@@ -61,7 +59,7 @@ namespace SocketServer
             {
                 // Every connected device receives the same command; nothing here tracks which one
                 // answers.
-                MyServer.SendDataToAllUser(D);
+                MyServer.SendDataToAllUser(SendBytes);
 
                 ConnectCorrect = true;
                 Send = true;

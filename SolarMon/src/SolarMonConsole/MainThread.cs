@@ -519,7 +519,7 @@ namespace SolarMonConsole
                                                 everyInverter[0] = ConnectStatus[i] ? measur[0] : 0;
                                                 everyInverter[1] = measur[17];
                                                 everyInverter[2] = measur[18];
-                                                WebServ.SetOutputPowerDate(everyInverter, i+1);
+                                                WebServ.SetOutputPowerData(everyInverter, i+1);
                                             }
                                         }
 
@@ -849,7 +849,7 @@ namespace SolarMonConsole
         /// 23 is yield, 24 CO2, 25 conversion %, 26 forest, 27 money, 28 the ratio and 29
         /// efficiency.
         /// </summary>
-        private void WriteCSVRowData(int MachIndex, DateTime DTime, string[] writeCSV, string AllPa, int firstOutputPower) {
+        private void WriteCSVRowData(int MachIndex, DateTime DTime, string[] writeCSV, string FilePath, int firstOutputPower) {
             try {
                 InverterDataType data = MachineData[MachIndex];
                 string line = "\"" + DTime.ToString("yyyy/MM/dd") + "\",\"" + DTime.ToString("HH:mm:ss") + "\",\"" + MachineNameArray[MachIndex];
@@ -958,7 +958,7 @@ namespace SolarMonConsole
                 try {
                     // The report write may fail, for example while the file is open elsewhere. The
                     // working copy is still written, so the next row continues from it.
-                    File.WriteAllLines(AllPa, writeCSV, Encoding.Default);
+                    File.WriteAllLines(FilePath, writeCSV, Encoding.Default);
                 }
                 catch {
                 }
@@ -971,7 +971,7 @@ namespace SolarMonConsole
         /// <summary>
         /// 輸出全部機器每筆資料CSV
         /// </summary>
-        private void ExportCSVAllRowData(int Machcount, DateTime DTime) {
+        private void ExportCSVAllRowData(int MachineCount, DateTime DTime) {
             try {
                 string dirPath = MakeAllCSVDir("Daily");
                 DateTime TimeNow = DateTime.Now;
@@ -985,10 +985,10 @@ namespace SolarMonConsole
                 string date = DTime.ToString("yyyy/MM/dd");
                 string time = DTime.ToString("HH:mm:ss");
                 if (readCSV.Length == 1) {
-                    WriteCSVAllRowData(Machcount, filePath, date, time, writeCSV, 0);
+                    WriteCSVAllRowData(MachineCount, filePath, date, time, writeCSV, 0);
                 } else if (lastRow[1] != time) {
                     string[] row = SplitCSVRow(writeCSV[writeCSV.Length - 2]);
-                    WriteCSVAllRowData(Machcount, filePath, date, time, writeCSV, Convert.ToInt32(row[19]));
+                    WriteCSVAllRowData(MachineCount, filePath, date, time, writeCSV, Convert.ToInt32(row[19]));
                 }
             }
             catch {
@@ -999,7 +999,7 @@ namespace SolarMonConsole
         /// Plant totals are sums over all inverters. Voltages, frequency, currents and temperatures
         /// are averages.
         /// </summary>
-        private void WriteCSVAllRowData(int Machincount, string AllPa, string Date, string time, string[] writeCSV, int firstTotalOutputPower) {
+        private void WriteCSVAllRowData(int MachineCount, string FilePath, string Date, string time, string[] writeCSV, int firstTotalOutputPower) {
             try {
                 float outputPower = 0f, inputA = 0f, inputB = 0f, totalOutput = 0f;
                 float volA = 0f, volB = 0f, volC = 0f, frequency = 0f;
@@ -1007,7 +1007,7 @@ namespace SolarMonConsole
                 float dcVolA = 0f, dcVolB = 0f, dcCurrA = 0f, dcCurrB = 0f;
                 float internalTemp = 0f, heatSinkTemp = 0f;
                 int countA = 0, countB = 0, countC = 0;
-                for (int i = 0; i < Machincount; i++) {
+                for (int i = 0; i < MachineCount; i++) {
                     InverterDataType data = MachineData[i];
                     outputPower += data.OutputPower;
                     inputA += data.InputPowerA;
@@ -1068,17 +1068,17 @@ namespace SolarMonConsole
                         sVolB = (volB / countB).ToString("0.##");
                         sVolC = (volC / countC).ToString("0.##");
                     } else {
-                        sVolA = (volA / Machincount).ToString("0.##");
-                        sVolB = (volB / Machincount).ToString("0.##");
-                        sVolC = (volC / Machincount).ToString("0.##");
+                        sVolA = (volA / MachineCount).ToString("0.##");
+                        sVolB = (volB / MachineCount).ToString("0.##");
+                        sVolC = (volC / MachineCount).ToString("0.##");
                     }
                     string zero = "0";
                     string line = "\"" + Date + "\",\"" + time + "\",\"All\"";
                     line += ",\"" + sOutput + "\",\"" + sVolA + "\",\"" + sVolB + "\"";
-                    line += ",\"" + sVolC + "\",\"" + (frequency / Machincount).ToString("0.##") + "\",\"" + (currA / Machincount).ToString("0.##") + "\",\"" + (currB / Machincount).ToString("0.##") + "\"";
-                    line += ",\"" + (currC / Machincount).ToString("0.##") + "\",\"" + (dcVolA / Machincount).ToString("0.##") + "\",\"" + (dcVolB / Machincount).ToString("0.##") + "\"";
-                    line += ",\"" + (dcCurrA / Machincount).ToString("0.##") + "\",\"" + (dcCurrB / Machincount).ToString("0.##") + "\",\"" + (internalTemp / Machincount).ToString("0.##") + "\"";
-                    line += ",\"" + (heatSinkTemp / Machincount).ToString("0.##") + "\",\"" + sInputA + "\",\"" + sInputB + "\"";
+                    line += ",\"" + sVolC + "\",\"" + (frequency / MachineCount).ToString("0.##") + "\",\"" + (currA / MachineCount).ToString("0.##") + "\",\"" + (currB / MachineCount).ToString("0.##") + "\"";
+                    line += ",\"" + (currC / MachineCount).ToString("0.##") + "\",\"" + (dcVolA / MachineCount).ToString("0.##") + "\",\"" + (dcVolB / MachineCount).ToString("0.##") + "\"";
+                    line += ",\"" + (dcCurrA / MachineCount).ToString("0.##") + "\",\"" + (dcCurrB / MachineCount).ToString("0.##") + "\",\"" + (internalTemp / MachineCount).ToString("0.##") + "\"";
+                    line += ",\"" + (heatSinkTemp / MachineCount).ToString("0.##") + "\",\"" + sInputA + "\",\"" + sInputB + "\"";
                     line += ",\"" + sTotal + "\"";
                     if (TemperData == null) {
                         line += ",\"" + zero + "\"";
@@ -1169,7 +1169,7 @@ namespace SolarMonConsole
                     line += ",\"" + efficiency + "\"";
                     writeCSV[writeCSV.Length - 1] = line;
                     try {
-                        File.WriteAllLines(AllPa, writeCSV, Encoding.Default);
+                        File.WriteAllLines(FilePath, writeCSV, Encoding.Default);
                     }
                     catch {
                     }
@@ -2389,14 +2389,13 @@ namespace SolarMonConsole
                     // An SMS provider line with a second field passes that field as the extra
                     // argument. Otherwise an empty one is passed.
                     if (GetStext.Length == 2) {
-                        SenSMS(GetStext[0], GetSAccount[0], GetSAccount[1], SMSSerialNumber, GetPhoneNum, GetStext[1]);
+                        SendSMS(GetStext[0], GetSAccount[0], GetSAccount[1], SMSSerialNumber, GetPhoneNum, GetStext[1]);
                     } else {
-                        SenSMS(GetStext[0], GetSAccount[0], GetSAccount[1], SMSSerialNumber, GetPhoneNum, "");
+                        SendSMS(GetStext[0], GetSAccount[0], GetSAccount[1], SMSSerialNumber, GetPhoneNum, "");
                     }
                 }
                 //-------是否啟用寄信功能------
-                string ES = AESettingData[AESetIndex];
-                string[] GetE = ES.Split(',');
+                string[] GetE = AESettingData[AESetIndex].Split(',');
                 if (GetE[0] == "True") {
                     string MailBody = "";
                     if (status == "H") {
@@ -2406,12 +2405,9 @@ namespace SolarMonConsole
                     }
                     
                     //---------------
-                    string ET = AESettingData[0];
-                    string[] GetET = ET.Split(',');
-                    string ET2 = AESettingData[1];
-                    string[] GetET2 = ET2.Split(',');
-                    string ET3 = AESettingData[2];
-                    string[] GetET3 = ET3.Split(',');
+                    string[] GetET = AESettingData[0].Split(',');
+                    string[] GetET2 = AESettingData[1].Split(',');
+                    string[] GetET3 = AESettingData[2].Split(',');
                     //------------------
                     SendMail(GetET, GetET2, GetET3, MailBody);
                 }
@@ -2586,14 +2582,13 @@ namespace SolarMonConsole
                         SMSSerialNumber = MachName + "_" + GetSE[1].Replace(" ", "_") + "_Recovery";
                     }
                     if (GetStext.Length == 2) {
-                        SenSMS(GetStext[0], GetSAccount[0], GetSAccount[1], SMSSerialNumber, GetPhoneNum, GetStext[1]);
+                        SendSMS(GetStext[0], GetSAccount[0], GetSAccount[1], SMSSerialNumber, GetPhoneNum, GetStext[1]);
                     } else {
-                        SenSMS(GetStext[0], GetSAccount[0], GetSAccount[1], SMSSerialNumber, GetPhoneNum, "");
+                        SendSMS(GetStext[0], GetSAccount[0], GetSAccount[1], SMSSerialNumber, GetPhoneNum, "");
                     }
                 }
                 //-------是否啟用寄信功能------
-                string ES = AESettingData[AESetIndex];
-                string[] GetE = ES.Split(',');
+                string[] GetE = AESettingData[AESetIndex].Split(',');
                 
                 if (GetE[0] == "True") {
                     string MailBody = "";
@@ -2603,12 +2598,9 @@ namespace SolarMonConsole
                         MailBody = MachName + " " + GetE[1] + " Recovery";
                     }
                     //---------------
-                    string ET = AESettingData[0];
-                    string[] GetET = ET.Split(',');
-                    string ET2 = AESettingData[1];
-                    string[] GetET2 = ET2.Split(',');
-                    string ET3 = AESettingData[2];
-                    string[] GetET3 = ET3.Split(',');
+                    string[] GetET = AESettingData[0].Split(',');
+                    string[] GetET2 = AESettingData[1].Split(',');
+                    string[] GetET3 = AESettingData[2].Split(',');
                     //------------------
                     SendMail(GetET, GetET2, GetET3, MailBody);
                 }
@@ -2871,7 +2863,7 @@ namespace SolarMonConsole
                 if (MachineIndex <= InverterCount) {
                     InverterConnect = new float[3];
                     InverterConnect[0] = 0f;
-                    WebServ.SetOutputPowerDate(InverterConnect, MachineIndex);
+                    WebServ.SetOutputPowerData(InverterConnect, MachineIndex);
                 }
                 else if (MachineIndex <= InverterCount + TemCount) {
                     WebServ.SetTempData(0, MachineIndex - 1 - InverterCount);
@@ -2974,18 +2966,17 @@ namespace SolarMonConsole
             string AdminMail = To[0].Substring(3, To[0].Length - 3);
             string AdminName = To[1];
             string AdminDomain = To[2];
-            string emailText = Body;
             AdminDomain = AdminDomain.Replace(" ", "_");
             UserName = UserName.Replace(" ", "_");
             Process myProcess = new Process();
 
             // The mail body is appended last and is not escaped, so its words arrive as extra
             // arguments.
-            string PrecessMail = UserName + " " + UserMail + " " + UserPassword + " " + SMTPServer + " " +
-                SMTPPort + " " + AdminMail + " " + AdminName + " " + AdminDomain + " " + emailText;
+            string MailArguments = UserName + " " + UserMail + " " + UserPassword + " " + SMTPServer + " " +
+                SMTPPort + " " + AdminMail + " " + AdminName + " " + AdminDomain + " " + Body;
 
             myProcess.StartInfo.FileName = Path.Combine(PrePath, "MailTo.exe");
-            myProcess.StartInfo.Arguments = PrecessMail;
+            myProcess.StartInfo.Arguments = MailArguments;
             myProcess.StartInfo.WorkingDirectory = PrePath;
             myProcess.StartInfo.UseShellExecute = false;
             myProcess.StartInfo.RedirectStandardInput = true;
@@ -3004,31 +2995,30 @@ namespace SolarMonConsole
         /// <param name="Content"></param>
         /// <param name="PhoneNum"></param>
         /// <param name="APIID"></param>
-        private void SenSMS(string URL, string ID, string Password, string Content, string PhoneNum, string APIID) {
-            Process myProcess2 = new Process();
-            string PrecessSMS = "";
-            string Contenttest = Content;
-            string[] test2 = Contenttest.Split(' ');
+        private void SendSMS(string URL, string ID, string Password, string Content, string PhoneNum, string APIID) {
+            Process SMSProcess = new Process();
+            string SMSArguments = "";
+            string[] Words = Content.Split(' ');
             // Spaces become underscores so the message stays one argument.
-            if (test2.Length > 1) { Content = Content.Replace(" ", "_"); }
-            int how;            
+            if (Words.Length > 1) { Content = Content.Replace(" ", "_"); }
+            int Provider;            
             // The helper gets a provider code: 0 and 1 for the two known URLs and 2 for any other.
             // Only code 2 passes the extra id.
-            if (URL == "http://www.every8d.com/") { how = 0; } else if (URL == "http://www.VOIPcheap.com") { how = 1; } else { how = 2; }            
-            if (how == 2) {
-                PrecessSMS = how.ToString() + " " + ID + " " + Password + " " + Content + " " + PhoneNum + " " + APIID;            
+            if (URL == "http://www.every8d.com/") { Provider = 0; } else if (URL == "http://www.VOIPcheap.com") { Provider = 1; } else { Provider = 2; }            
+            if (Provider == 2) {
+                SMSArguments = Provider.ToString() + " " + ID + " " + Password + " " + Content + " " + PhoneNum + " " + APIID;            
             } else {
-                PrecessSMS = how.ToString() + " " + ID + " " + Password + " " + Content + " " + PhoneNum;            
+                SMSArguments = Provider.ToString() + " " + ID + " " + Password + " " + Content + " " + PhoneNum;            
             }
-            myProcess2.StartInfo.FileName = Path.Combine(PrePath, "SMSTo.exe");
-            myProcess2.StartInfo.Arguments = PrecessSMS;
-            myProcess2.StartInfo.WorkingDirectory = PrePath;
-            myProcess2.StartInfo.UseShellExecute = false;
-            myProcess2.StartInfo.RedirectStandardInput = true;
-            myProcess2.StartInfo.RedirectStandardOutput = true;
-            myProcess2.StartInfo.RedirectStandardError = true;
-            myProcess2.StartInfo.CreateNoWindow = true;
-            myProcess2.Start();           
+            SMSProcess.StartInfo.FileName = Path.Combine(PrePath, "SMSTo.exe");
+            SMSProcess.StartInfo.Arguments = SMSArguments;
+            SMSProcess.StartInfo.WorkingDirectory = PrePath;
+            SMSProcess.StartInfo.UseShellExecute = false;
+            SMSProcess.StartInfo.RedirectStandardInput = true;
+            SMSProcess.StartInfo.RedirectStandardOutput = true;
+            SMSProcess.StartInfo.RedirectStandardError = true;
+            SMSProcess.StartInfo.CreateNoWindow = true;
+            SMSProcess.Start();           
         }
     }
 }

@@ -288,15 +288,15 @@ namespace DataOBJ
             }
             SqlString = "Delete From " + MyTableName + " Where Format(date, 'yyyy/MM/dd')<'" + deleteDate.ToString("yyyy/MM/dd") + "'";
             OleDbCommand Comm = new OleDbCommand(SqlString, conn);
-            int R = Comm.ExecuteNonQuery();
+            Comm.ExecuteNonQuery();
             ////處理正常Data統計(小時)
             SqlString = "Delete From " + (MyTableName + "H") + " Where Format(date, 'yyyy/MM/dd')<'" + deleteDate.ToString("yyyy/MM/dd") + "'";
             Comm = new OleDbCommand(SqlString, conn);
-            R = Comm.ExecuteNonQuery();
+            Comm.ExecuteNonQuery();
             ////處理正常Data統計(五分鐘)
             SqlString = "Delete From " + (MyTableName + "M") + " Where Format(date, 'yyyy/MM/dd')<'" + deleteDate.ToString("yyyy/MM/dd") + "'";
             Comm = new OleDbCommand(SqlString, conn);
-            R = Comm.ExecuteNonQuery();
+            Comm.ExecuteNonQuery();
 
             //處理Event
             EventConn.Open();
@@ -304,7 +304,7 @@ namespace DataOBJ
             Comm = new OleDbCommand(SqlString, EventConn);
             try
             {
-                R = Comm.ExecuteNonQuery();
+                Comm.ExecuteNonQuery();
             }
             finally
             {
@@ -367,12 +367,11 @@ namespace DataOBJ
             Comm.Parameters["@InputPowerA"].Value = InputPowerA;
             Comm.Parameters["@InputPowerB"].Value = InputPowerB;
             Comm.Parameters["@TotalOutPower"].Value = TotalOutPower;
-            int R = 0;
             // A failed raw insert is swallowed so the five-minute and hourly statistics below
             // still run in the same call.
             try
             {
-                R = Comm.ExecuteNonQuery();
+                Comm.ExecuteNonQuery();
             }
             catch { }
             
@@ -384,10 +383,10 @@ namespace DataOBJ
                 // For Dt = 12:05:00, SD is "12:00" and ED is "12:04", so the window is minutes 00
                 // through 04 of the previous five minutes. The row just inserted at 12:05 belongs
                 // to the next window.
-                System.DateTime tt = System.Convert.ToDateTime(Dt);
+                System.DateTime tt = Dt;
                 tt = tt.AddMinutes(-5);
                 SD = tt.ToString("yyyy/MM/dd HH:mm");
-                tt = System.Convert.ToDateTime(Dt);
+                tt = Dt;
                 tt = tt.AddMinutes(-1);      
                 ED = tt.ToString("yyyy/MM/dd HH:mm");
 
@@ -451,10 +450,9 @@ namespace DataOBJ
                 if (System.Convert.ToString(Tdata.Tables[0].Rows[0][16]) == "") Comm.Parameters["@InputPowerA"].Value = 0; else Comm.Parameters["@InputPowerA"].Value = System.Convert.ToDouble(Tdata.Tables[0].Rows[0][16]);
                 if (System.Convert.ToString(Tdata.Tables[0].Rows[0][17]) == "") Comm.Parameters["@InputPowerB"].Value = 0; else Comm.Parameters["@InputPowerB"].Value = System.Convert.ToSingle(Tdata.Tables[0].Rows[0][17]);
                 if (System.Convert.ToString(Tdata.Tables[0].Rows[0][18]) == "") Comm.Parameters["@TotalOutPower"].Value = 0; else Comm.Parameters["@TotalOutPower"].Value = System.Convert.ToDouble(Tdata.Tables[0].Rows[0][18]);
-                int TR = 0;
                 try
                 {
-                    TR = Comm.ExecuteNonQuery();
+                    Comm.ExecuteNonQuery();
                 }
                 catch { }
 
@@ -482,7 +480,7 @@ namespace DataOBJ
                 string SD;
                 // For Dt = 13:00:00, SD is "yyyy/MM/dd 12", covering every raw row in hour 12. The
                 // new row is stamped 12:00:00.
-                System.DateTime tt = System.Convert.ToDateTime(Dt);
+                System.DateTime tt = Dt;
                 tt = tt.AddHours(-1);
                 SD = tt.ToString("yyyy/MM/dd HH");
                 SqlString = "select ROUND(AVG([OutputPower]),2), ROUND(AVG([ACVolPhaseA]),2), ROUND(AVG([ACVolPhaseB]),2), ROUND(AVG([ACVolPhaseC]),2), ROUND(AVG([ACFrequency]),2)";
@@ -585,10 +583,10 @@ namespace DataOBJ
                 conn.Open();
             }
             string SD, ED;
-            System.DateTime tt = System.Convert.ToDateTime(Dtime);
+            System.DateTime tt = Dtime;
             tt = tt.AddMinutes(-5);
             SD = tt.ToString("yyyy/MM/dd HH:mm");
-            tt = System.Convert.ToDateTime(Dtime);
+            tt = Dtime;
             tt = tt.AddMinutes(-1);
             ED = tt.ToString("yyyy/MM/dd HH:mm");
 
@@ -649,10 +647,9 @@ namespace DataOBJ
             if (System.Convert.ToString(Tdata.Tables[0].Rows[0][16]) == "") Comm.Parameters["@InputPowerA"].Value = 0; else Comm.Parameters["@InputPowerA"].Value = System.Convert.ToDouble(Tdata.Tables[0].Rows[0][16]);
             if (System.Convert.ToString(Tdata.Tables[0].Rows[0][17]) == "") Comm.Parameters["@InputPowerB"].Value = 0; else Comm.Parameters["@InputPowerB"].Value = System.Convert.ToSingle(Tdata.Tables[0].Rows[0][17]);
             if (System.Convert.ToString(Tdata.Tables[0].Rows[0][18]) == "") Comm.Parameters["@TotalOutPower"].Value = 0; else Comm.Parameters["@TotalOutPower"].Value = System.Convert.ToDouble(Tdata.Tables[0].Rows[0][18]);
-            int R = 0;
             try
             {
-                R = Comm.ExecuteNonQuery();
+                Comm.ExecuteNonQuery();
             }
             catch { }
             //抓五分鐘Total Out Power
@@ -690,10 +687,10 @@ namespace DataOBJ
         public override float CalABSTotalOutM(System.DateTime Dtime)
         {
             string SD, ED;
-            System.DateTime tt = System.Convert.ToDateTime(Dtime);
+            System.DateTime tt = Dtime;
             tt = tt.AddMinutes(-5);
             SD = tt.ToString("yyyy/MM/dd HH:mm");
-            tt = System.Convert.ToDateTime(Dtime);
+            tt = Dtime;
             tt = tt.AddMinutes(-1);
             ED = tt.ToString("yyyy/MM/dd HH:mm");
 
@@ -735,7 +732,7 @@ namespace DataOBJ
                 conn.Open();
             }
             string SD;
-            System.DateTime tt = System.Convert.ToDateTime(Dtime);
+            System.DateTime tt = Dtime;
             tt = tt.AddHours(-1);
             SD = tt.ToString("yyyy/MM/dd HH");
 
@@ -833,7 +830,7 @@ namespace DataOBJ
         public override float CalABSTotalOutH(System.DateTime Dtime)
         {
             string SD;
-            System.DateTime tt = System.Convert.ToDateTime(Dtime);
+            System.DateTime tt = Dtime;
             tt = tt.AddHours(-1);
             SD = tt.ToString("yyyy/MM/dd HH");
             //抓一小時Total Out Power

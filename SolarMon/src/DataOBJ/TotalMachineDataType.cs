@@ -89,15 +89,15 @@ namespace DataOBJ
             }
                 SqlCmdstr = "Delete From " + MyTableName + " Where Format(date, 'yyyy/MM/dd')<'" + Dt.ToString("yyyy/MM/dd") + "'";
                 OleDbCommand cmd0 = new OleDbCommand(SqlCmdstr, conn);
-                int n0 = cmd0.ExecuteNonQuery();
+                cmd0.ExecuteNonQuery();
 
                 SqlCmdstr = "Delete From " + MyTableName + "H Where Format(date, 'yyyy/MM/dd')<'" + Dt.ToString("yyyy/MM/dd") + "'";
                 OleDbCommand cmd1 = new OleDbCommand(SqlCmdstr, conn);
-                int n1 = cmd1.ExecuteNonQuery();
+                cmd1.ExecuteNonQuery();
 
                 SqlCmdstr = "Delete From " + MyTableName + "M Where Format(date, 'yyyy/MM/dd')<'" + Dt.ToString("yyyy/MM/dd") + "'";
                 OleDbCommand cmd2 = new OleDbCommand(SqlCmdstr, conn);
-                int n2 = cmd2.ExecuteNonQuery();
+                cmd2.ExecuteNonQuery();
         }
 
 
@@ -128,7 +128,7 @@ namespace DataOBJ
                     try
                     {
 
-                        int i = cmd.ExecuteNonQuery();
+                        cmd.ExecuteNonQuery();
                     }
                     catch
                     {
@@ -161,8 +161,8 @@ namespace DataOBJ
             OleDbCommand cmd;
             // This covers the five minutes before Dtime. For example, Dtime 10:05 sums 10:00 to
             // 10:04 under 10:00:00.
-            StrDTimeNow = Convert.ToDateTime(Dtime).AddMinutes(-5).ToString("yyyy/MM/dd HH:mm");
-            StrDTimeB4FiveMinitus = Convert.ToDateTime(Dtime).AddMinutes(-1).ToString("yyyy/MM/dd HH:mm");
+            StrDTimeNow = Dtime.AddMinutes(-5).ToString("yyyy/MM/dd HH:mm");
+            StrDTimeB4FiveMinitus = Dtime.AddMinutes(-1).ToString("yyyy/MM/dd HH:mm");
             // Only rows where both power columns are above zero are summed, so zero or negative
             // readings add nothing. This query reads the TotalPower table by name rather than
             // MyTableName.
@@ -219,8 +219,8 @@ namespace DataOBJ
             OleDbCommand cmd;
             // The bounds are the start and end of the previous hour. For example, Dtime 11:00
             // gives 10:00:00 to 10:59:59.
-            StrDTimeNow = Convert.ToDateTime(Dtime).AddHours(-1).ToString("yyyy/MM/dd HH:00:00");
-            StrDTimeAfterFiveMitinus = Convert.ToDateTime(Dtime).AddHours(-1).ToString("yyyy/MM/dd HH:59:59");
+            StrDTimeNow = Dtime.AddHours(-1).ToString("yyyy/MM/dd HH:00:00");
+            StrDTimeAfterFiveMitinus = Dtime.AddHours(-1).ToString("yyyy/MM/dd HH:59:59");
             SqlCmdstr = "select ROUND(SUM([OutputPower]),2) as [Output Power (KW)]  FROM TotalPower" +
                " where ([OutputPower] >0 and [TotalOutputPower] >0) and Format(Date, 'yyyy/mm/dd HH:MM:ss') Between '" + StrDTimeNow + "' and '" + StrDTimeAfterFiveMitinus + "'";
             da = new OleDbDataAdapter(SqlCmdstr, conn);

@@ -5,24 +5,24 @@ using System.Data.OleDb;
 namespace DataOBJ
 {
     /// <summary>
-    /// Holds the latest sunlight intensity reading, with per-second, 5-minute (M) and hourly (H)
-    /// average tables.
+    /// Holds the latest ambient temperature reading and keeps a per-second table plus 5-minute
+    /// (suffix M) and hourly (suffix H) average tables.
     /// </summary>
-    class IllDataType : DataCenter
+    class TemperatureDataType : DataCenter
     {
         #region 定義要取出的data
         /// <summary>
-        /// 日照度
+        /// 溫度
         /// </summary>
-        public float Illumination
+        public float Temperature
         {
             set
             {
-                M_Illumination = value;
+                M_Temperature = value;
             }
             get
             {
-                return M_Illumination;
+                return M_Temperature;
             }
         }
         #endregion
@@ -30,11 +30,15 @@ namespace DataOBJ
         private OleDbDataAdapter da = null;
         private DataSet ds = null;
 
-        private float M_Illumination = 0;//日照度
+        private float M_Temperature = 0;//溫度
         #endregion
 
         #region Constructor
-        public IllDataType(int Index, int DataType)
+        /// <summary>
+        /// The database is created first and then initialised, both keyed by Index and DataType, so
+        /// the tables exist before any insert runs.
+        /// </summary>
+        public TemperatureDataType(int Index, int DataType)
         {
             CreatDB(Index, DataType);
 
@@ -44,7 +48,7 @@ namespace DataOBJ
 
         #region 定義抽象class
         /// <summary>
-        ///  日照sensor並沒有event
+        ///  數位溫度sensor並沒有event
         /// </summary>
         /// <param name="EventType"></param>
         /// <param name="MachineName"></param>
@@ -56,12 +60,16 @@ namespace DataOBJ
         }
 
         /// <summary>
-        /// Removes rows dated before now minus RetentionDays from all three tables, using
-        /// zero-padded yyyy/MM/dd text comparison.
+        /// Deletes rows older than RetentionDays from the raw, hourly and 5-minute tables. The
+        /// dates are compared as zero-padded yyyy/MM/dd strings, so text order matches date order.
+        /// For example, with RetentionDays "30" on 2024/03/31, every row dated before 2024/03/01 is
+        /// removed.
         /// </summary>
         public override void ClearDBData(string RetentionDays)
         {
-            // This runs outside the try, so a bad or out-of-range Int16 text throws to the caller.
+            
+            // This conversion runs outside the try, so a non-numeric value or one beyond Int16
+            // (over 32767) throws to the caller.
             int TimeCountDays = Convert.ToInt16(RetentionDays);
             DateTime Dt = DateTime.Now.AddDays(-TimeCountDays);
             string SqlCmdstr = "";
@@ -74,15 +82,15 @@ namespace DataOBJ
                 }
                 SqlCmdstr = "Delete From " + MyTableName + " Where Format(date, 'yyyy/MM/dd')<'" + Dt.ToString("yyyy/MM/dd") + "'";
                 OleDbCommand cmd0 = new OleDbCommand(SqlCmdstr, conn);
-                int n0 = cmd0.ExecuteNonQuery();
+                cmd0.ExecuteNonQuery();
 
                 SqlCmdstr = "Delete From " + MyTableName + "H Where Format(date, 'yyyy/MM/dd')<'" + Dt.ToString("yyyy/MM/dd") + "'";
                 OleDbCommand cmd1 = new OleDbCommand(SqlCmdstr, conn);
-                int n1 = cmd1.ExecuteNonQuery();
+                cmd1.ExecuteNonQuery();
 
                 SqlCmdstr = "Delete From " + MyTableName + "M Where Format(date, 'yyyy/MM/dd')<'" + Dt.ToString("yyyy/MM/dd") + "'";
                 OleDbCommand cmd2 = new OleDbCommand(SqlCmdstr, conn);
-                int n2 = cmd2.ExecuteNonQuery();
+                cmd2.ExecuteNonQuery();
             }
             catch
             {
@@ -90,7 +98,7 @@ namespace DataOBJ
             }
             finally
             {
-                // The connection is always closed here, so later writes reopen it.
+                // Every path closes the connection, so the next write reopens it.
                 conn.Close();
             }
         }
@@ -106,18 +114,19 @@ namespace DataOBJ
             {
                 conn.Open();
             }
-            string strSqlCmdInsert = "Insert Into [" + MyTableName + "] ([Date],[Illumination])" +
-                " Values(@date,@Illumination)";
+            string strSqlCmdInsert = "Insert Into [" + MyTableName + "] ([Date],[Temperature])" +
+                " Values(@date,@Temperature)";
 
             OleDbCommand cmd = new OleDbCommand(strSqlCmdInsert, conn);
             cmd.Parameters.Add(new OleDbParameter("@date", OleDbType.DBTimeStamp));
-            cmd.Parameters.Add(new OleDbParameter("@Illumination", OleDbType.Single));
+            cmd.Parameters.Add(new OleDbParameter("@Temperature", OleDbType.Single));
+            
 
-
-            // The timestamp carries seconds, giving one row per second of the reading.
+            // The timestamp is sent with seconds included, which gives one row per second of the
+            // reading.
             cmd.Parameters["@date"].Value = Dt.ToString("yyyy/MM/dd HH:mm:ss");
-            cmd.Parameters["@Illumination"].Value = Illumination;
-
+            cmd.Parameters["@Temperature"].Value = Temperature;
+           
 
             try
             {
@@ -132,12 +141,14 @@ namespace DataOBJ
             finally
             {
 
+                // The connection is closed after each insert, and the next call reopens it through
+                // the Closed check.
                 conn.Close();
             }
         }
 
         /// <summary>
-        ///寫入到資料庫(每分鐘)
+        /// 寫入到資料庫(每分鐘)
         /// </summary>
         /// <param name="Dtime"></param>
         /// <param name="TotalOutputValue"></param>
@@ -150,31 +161,31 @@ namespace DataOBJ
             }
             string StrDTimeNow, StrDTimeB4FiveMinitus, SqlCmdstr;
             OleDbCommand cmd;
-             // The window is the five minutes before Dtime. For example, Dtime 10:05 gives 10:00
-             // to 10:04, and the row is stored under 10:00:00.
-             StrDTimeNow = Convert.ToDateTime(Dtime).AddMinutes(-5).ToString("yyyy/MM/dd HH:mm");
-            StrDTimeB4FiveMinitus = Convert.ToDateTime(Dtime).AddMinutes(-1).ToString("yyyy/MM/dd HH:mm");
-            // DISTINCT on the date and value pair keeps repeated identical rows from counting
-            // twice in the average.
-            SqlCmdstr = "select  ROUND(AVG(a.Illum1),2) as [Illum] From " +
-                    "(select  DISTINCT[Date] as [Da] ,[Illumination] as [Illum1] " +
+            // The window covers the five whole minutes before Dtime. For example, Dtime 10:05
+            // gives 10:00 through 10:04, and the row is stored under 10:00:00.
+            StrDTimeNow = Dtime.AddMinutes(-5).ToString("yyyy/MM/dd HH:mm");
+            StrDTimeB4FiveMinitus = Dtime.AddMinutes(-1).ToString("yyyy/MM/dd HH:mm");
+            // DISTINCT on the date and value pair drops rows repeated with the same second and
+            // reading, so they do not weight the average.
+            SqlCmdstr = "select  ROUND(AVG(a.Temper),2) as [Temp] From " +
+                    "(select  DISTINCT[Date] as [Da] ,[Temperature] as [Temper] " +
                     "FROM " + MyTableName +
                     " where Format(Date, 'yyyy/mm/dd hh:MM') Between '" + StrDTimeNow + "' and '" + StrDTimeB4FiveMinitus + "' ) as a";
             da = new OleDbDataAdapter(SqlCmdstr, conn);
             ds = new DataSet();
-            da.Fill(ds, "MyTableName");
-            SqlCmdstr = "Insert Into [" + MyTableName + "M] ([Date],[Illumination])" +
-               " Values(@date,@Illumination)";
+            da.Fill(ds, "MyTableName3");
+            SqlCmdstr = "Insert Into [" + MyTableName + "M] ([Date],[Temperature])" +
+               " Values(@date,@Temperature)";
             cmd = new OleDbCommand(SqlCmdstr, conn);
             cmd.Parameters.Add(new OleDbParameter("@date", OleDbType.DBTimeStamp));
-            cmd.Parameters.Add(new OleDbParameter("@Illumination", OleDbType.Single));
+            cmd.Parameters.Add(new OleDbParameter("@Temperature", OleDbType.Single));
             cmd.Parameters["@date"].Value = Dtime.AddMinutes(-5).ToString("yyyy/MM/dd HH:mm:00");
-            // When the window has no rows, the average is NULL, which becomes "" and is stored as
-            // 0.
+            // AVG over no rows yields NULL, which converts to an empty string, so an empty window
+            // is stored as 0.
             if (Convert.ToString(ds.Tables[0].Rows[0][0]) == "")
-                cmd.Parameters["@Illumination"].Value = 0;
+                cmd.Parameters["@Temperature"].Value = 0;
             else
-                cmd.Parameters["@Illumination"].Value = Convert.ToSingle(ds.Tables[0].Rows[0][0]);
+                cmd.Parameters["@Temperature"].Value = Convert.ToSingle(ds.Tables[0].Rows[0][0]);
 
             try
             {
@@ -206,27 +217,27 @@ namespace DataOBJ
             }
             string StrDTimeNow, SqlCmdstr;
             OleDbCommand cmd;
-            // The previous whole hour is used. For example, Dtime 11:00 averages hour 10 and
-            // stores the row under 10:00:00.
-            StrDTimeNow = Convert.ToDateTime(Dtime).AddHours(-1).ToString("yyyy/MM/dd HH");
-            SqlCmdstr = "select  ROUND(AVG(a.Illum1),2) as [Illum] From " +
-                    "(select  DISTINCT[Date] as [Da] ,[Illumination] as [Illum1] " +
+            // The hour before Dtime is used. For example, Dtime 11:00 averages all rows from hour
+            // 10, stored under 10:00:00.
+            StrDTimeNow = Dtime.AddHours(-1).ToString("yyyy/MM/dd HH");
+            SqlCmdstr = "select  ROUND(AVG(a.Temper),2) as [Temp] From " +
+                    "(select  DISTINCT[Date] as [Da] ,[Temperature] as [Temper] " +
                     "FROM " + MyTableName +
                     " where Format(Date, 'yyyy/mm/dd HH') = '" + StrDTimeNow + "' ) as a";
             da = new OleDbDataAdapter(SqlCmdstr, conn);
             ds = new DataSet();
             da.Fill(ds, "MyTableName");
-            SqlCmdstr = "Insert Into [" + MyTableName + "H] ([Date],[Illumination])" +
-               " Values(@date,@Illumination)";
+            SqlCmdstr = "Insert Into [" + MyTableName + "H] ([Date],[Temperature])" +
+               " Values(@date,@Temperature)";
             cmd = new OleDbCommand(SqlCmdstr, conn);
             cmd.Parameters.Add(new OleDbParameter("@date", OleDbType.DBTimeStamp));
-            cmd.Parameters.Add(new OleDbParameter("@Illumination", OleDbType.Single));
+            cmd.Parameters.Add(new OleDbParameter("@Temperature", OleDbType.Single));
             cmd.Parameters["@date"].Value = Dtime.AddHours(-1).ToString("yyyy/MM/dd HH:00:00");
-            // An empty hour is stored as 0.
+            // An hour with no rows yields NULL and is stored as 0.
             if (Convert.ToString(ds.Tables[0].Rows[0][0]) == "")
-                cmd.Parameters["@Illumination"].Value = 0;
+                cmd.Parameters["@Temperature"].Value = 0;
             else
-                cmd.Parameters["@Illumination"].Value = Convert.ToSingle(ds.Tables[0].Rows[0][0]);
+                cmd.Parameters["@Temperature"].Value = Convert.ToSingle(ds.Tables[0].Rows[0][0]);
             try
             {
 
@@ -244,7 +255,7 @@ namespace DataOBJ
         }
 
         /// <summary>
-        /// The sunlight sensor has no output total, so this returns 0.
+        /// The temperature sensor has no output total, so this always returns 0.
         /// </summary>
         public override float CalABSTotalOutM(DateTime Dtime)
         {
@@ -260,9 +271,9 @@ namespace DataOBJ
         #region 定義抽象class
         public override void ReceiveToData(float[] Receive)
         {
-            // A null array keeps the previous value, and only element 0 is read.
+            // A null array leaves the previous reading in place, and only element 0 is used.
             if (Receive == null) return;
-            Illumination = Receive[0];
+            Temperature = Receive[0];
         }
         #endregion
         /// <summary>
@@ -270,7 +281,7 @@ namespace DataOBJ
         /// </summary>
         public void ClearData()
         {
-            M_Illumination = 0;
+            M_Temperature = 0;
         }
     }
 

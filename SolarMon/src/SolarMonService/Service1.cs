@@ -13,9 +13,9 @@ namespace SolarMonService
 
             // The worker thread is built once here, so the service can start it only once per
             // process; a second Start after Stop would throw.
-            SolarMonConsole.MainThread MS = new SolarMonConsole.MainThread();
+            SolarMonConsole.MainThread Engine = new SolarMonConsole.MainThread();
             //執行緒路徑
-            WorkThread = new Thread(new ThreadStart(MS.Manage));
+            WorkThread = new Thread(new ThreadStart(Engine.Manage));
         }
 
         protected override void OnStart(string[] args)

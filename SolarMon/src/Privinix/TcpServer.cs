@@ -103,7 +103,7 @@ namespace Privinix
             lock (AllUser)
             foreach (OneTcpUser TempUser in AllUser)
             {
-                TempUser.Sned(Data);
+                TempUser.Send(Data);
             }
         }
         //取得主機名稱

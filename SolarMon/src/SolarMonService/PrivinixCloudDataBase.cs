@@ -48,7 +48,7 @@ namespace SolarMonService
 
             // The sums are updated before the insert, so a failed insert still counts this sample
             // in the hourly average.
-            AddToTotoalData(InData);
+            AddToTotalData(InData);
             string SqlCmd = "";
             SqlCmd = "Insert Into [InverterData] ([InverterID],[LogTime],[OutputPower],[ACVolPhaseA],[ACVolPhaseB],[ACVolPhaseC],[ACFrequency],[ACOutputCurrentA],[ACOutputCurrentB],[ACOutputCurrentC],[DC1InputVol],[DC2InputVol],[DC1InputCurrent],[DC2InputCurrent],[DCBusPositiveVol],[DCBusNegativeVol],[InternalTemper],[HeatSinkTemper],[InputPowerA],[InputPowerB],[TotalOutputPower]) ";
             // The values are stored quoted and the date is written with the '#' literal form that
@@ -98,9 +98,9 @@ namespace SolarMonService
 		}
         #endregion
 
-        #region[AddToTotoalData]
+        #region[AddToTotalData]
 
-        private void AddToTotoalData(float[] InData)
+        private void AddToTotalData(float[] InData)
         {
             // Only slots 0..17 are summed. Slot 18 is a cumulative counter, so a maximum is kept
             // instead of a sum.

@@ -59,7 +59,7 @@ namespace SolarMonService
 
             // The reading is added to the hourly sum before the insert, so it stays in the sum
             // even when the insert fails.
-            AddToTotoalData(InData);
+            AddToTotalData(InData);
             string SQLCmd = "";
             SQLCmd = "Insert Into [TemperatureData] ([DeviceID],[LogTime],[Temperature])";
             // Values are joined into the SQL text. Access date literals are wrapped in #, and the
@@ -92,7 +92,7 @@ namespace SolarMonService
         /// 把資料加入到資料加總
         /// </summary>
         /// <param name="InData"></param>
-        private void AddToTotoalData(float InData)
+        private void AddToTotalData(float InData)
         {
             SaveSumData += InData;
         }

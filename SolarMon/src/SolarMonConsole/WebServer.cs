@@ -56,7 +56,7 @@ namespace WebService
             catch { }
         }
 
-        public void SetOutputPowerDate(float[] OPData, int Index)
+        public void SetOutputPowerData(float[] OPData, int Index)
         {
             try
             {
@@ -66,12 +66,12 @@ namespace WebService
                 // and 5.
                 if (OPData[1] == 0 && OPData[2] == 0)
                 {                   
-                    int[] Ti =ReadTempTotalOutputPower();//讀取暫存檔
+                    int[] SavedTotals = ReadTempTotalOutputPower();//讀取暫存檔
 
                     OutpowerData[Index, 0] = 0.0f;
                     // Index is 1-based, so the saved file line is Index - 1.
-                    OutpowerData[Index, 1] = ((int)(Ti[Index - 1] / 65536));
-                    OutpowerData[Index, 2] = ((int)(Ti[Index - 1] % 65536));
+                    OutpowerData[Index, 1] = ((int)(SavedTotals[Index - 1] / 65536));
+                    OutpowerData[Index, 2] = ((int)(SavedTotals[Index - 1] % 65536));
                 }
                 else
                 {
@@ -97,32 +97,32 @@ namespace WebService
         }
         private int[] ReadTempTotalOutputPower()
         {
-            string T1 = @"\TempTotalOutputPower.set";
+            string FileName = @"\TempTotalOutputPower.set";
             string preFixPath = SearchPrePath();
 
-            String[] LIST;
+            String[] Lines;
             // Opening the file first makes a missing file throw before it is read; the catch in
             // the caller then leaves the row unchanged.
-            using (new StreamReader(preFixPath + T1, Encoding.ASCII))
+            using (new StreamReader(preFixPath + FileName, Encoding.ASCII))
             {
-                LIST = File.ReadAllLines(preFixPath + T1, Encoding.ASCII);
+                Lines = File.ReadAllLines(preFixPath + FileName, Encoding.ASCII);
             }
 
-            int[] C = new int[InverterCount];
-            for (int i = 0; i < C.Length; i++)
+            int[] Totals = new int[InverterCount];
+            for (int i = 0; i < Totals.Length; i++)
             {
                 try
                 {
                     // A missing or non-numeric line becomes 0, so a short file still gives
                     // InverterCount values.
-                    C[i] = Convert.ToInt32(LIST[i]);
+                    Totals[i] = Convert.ToInt32(Lines[i]);
                 }
                 catch
                 {
-                    C[i] = 0;
+                    Totals[i] = 0;
                 }
             }
-            return C;
+            return Totals;
         }
         private string SearchPrePath()
         {
@@ -221,11 +221,11 @@ namespace WebService
         //取得主機IP
         public String GetLocalIP()
         {
-            String PrintTest;
+            String LocalIP;
             IPAddress[] ServerIPAddressArray = null;            
-            try { ServerIPAddressArray = Dns.GetHostByName(Dns.GetHostName()).AddressList; PrintTest = ServerIPAddressArray[0].ToString(); }
-            catch { PrintTest = ""; }
-            return PrintTest;
+            try { ServerIPAddressArray = Dns.GetHostByName(Dns.GetHostName()).AddressList; LocalIP = ServerIPAddressArray[0].ToString(); }
+            catch { LocalIP = ""; }
+            return LocalIP;
         }
     }
 }

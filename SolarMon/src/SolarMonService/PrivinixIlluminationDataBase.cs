@@ -36,7 +36,7 @@ namespace SolarMonService
         {
             // The sample is summed before the insert, so it counts toward the hour even if the
             // insert fails.
-            AddToTotoalData(InData);
+            AddToTotalData(InData);
 
             string SqlCmd = "";
             SqlCmd = "Insert Into [IlluminationData] ([DeviceID],[LogTime],[Illumination])";
@@ -68,9 +68,9 @@ namespace SolarMonService
         }
         #endregion
 
-        #region[AddToTotoalData]
+        #region[AddToTotalData]
 
-        private void AddToTotoalData(float InData)
+        private void AddToTotalData(float InData)
         {
             SaveSumData += InData;
 

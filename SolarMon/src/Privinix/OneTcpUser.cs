@@ -55,7 +55,7 @@ namespace Privinix
 
         }
         //傳送
-        public void Sned(Byte[] Data)
+        public void Send(Byte[] Data)
         {
             MySocket.BeginSend(Data, 0, Data.Length, SocketFlags.None, new AsyncCallback(OnSend), MySocket);
         }

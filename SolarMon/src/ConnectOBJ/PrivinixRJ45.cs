@@ -112,23 +112,23 @@ namespace ConnectOBJ
         public override byte[] GetReceive()
         {
 
-            byte[] tmp = new byte[0];
+            byte[] Received = new byte[0];
 
             try
             {
 
                 
 
-                int MyAvi = SocketObj.Available;
+                int Available = SocketObj.Available;
 
-                if (MyAvi > 0)
+                if (Available > 0)
                 {
-                    Array.Resize(ref tmp, MyAvi);
-                    Array.Clear(tmp, 0, tmp.Length);
-                    SocketObj.Receive(tmp, MyAvi, SocketFlags.None);
+                    Array.Resize(ref Received, Available);
+                    Array.Clear(Received, 0, Received.Length);
+                    SocketObj.Receive(Received, Available, SocketFlags.None);
                     
                     // Valid data clears the error count; invalid data adds one error.
-                    if (CheckData(tmp))
+                    if (CheckData(Received))
                     {
                         HaveConnect();
                         base.ClearError();
@@ -142,13 +142,13 @@ namespace ConnectOBJ
                 {
                     base.AddOneError();
                 }
-                return tmp;
+                return Received;
             }
             catch
             {
-                tmp = new byte[0];
+                Received = new byte[0];
                 base.AddOneError();
-                return tmp;
+                return Received;
             }
         }
 

@@ -213,15 +213,15 @@ namespace DataOBJ
                 OleDbDataAdapter daRead = new OleDbDataAdapter(selectStr, conn);
                 DataSet dsRead = new DataSet();
                 daRead.Fill(dsRead, "MyTableName1");
-                DateTime mdt = Convert.ToDateTime(dsRead.Tables[0].Rows[0][0]);
+                DateTime OldestDay = Convert.ToDateTime(dsRead.Tables[0].Rows[0][0]);
                 // Everything before one month after the oldest day is deleted, for example an
                 // oldest day of 2/10 removes rows before 3/10.
-                DateTime mdt1 = mdt.AddMonths(1);
+                DateTime CutDay = OldestDay.AddMonths(1);
                 string strGetData = "";
                 // Both sides are yyyy/mm/dd text, so the string comparison follows date order.
-                strGetData = "Delete From [" + MyTableName + "] Where Format(Date, 'yyyy/mm/dd') < '" + mdt1.ToString("yyyy'/'MM'/'dd") + "'";
+                strGetData = "Delete From [" + MyTableName + "] Where Format(Date, 'yyyy/mm/dd') < '" + CutDay.ToString("yyyy'/'MM'/'dd") + "'";
                 OleDbCommand cmdRead = new OleDbCommand(strGetData, conn);
-                int i = cmdRead.ExecuteNonQuery();
+                cmdRead.ExecuteNonQuery();
                 conn.Close();
                 
             }
