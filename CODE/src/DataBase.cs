@@ -52,9 +52,9 @@ namespace CODE
             bool ret = true;
             string mysql = "";
             // Both lists are split on ';', so no value can itself contain a semicolon. FieldType
-            // needs at least as many entries as InData, or tp[i] throws outside the try.
-            string[] tp=FieldType.Split(';');
-            string[] tp1=InData.Split(';');
+            // needs at least as many entries as InData, or FieldTypes[i] throws outside the try.
+            string[] FieldTypes=FieldType.Split(';');
+            string[] Values=InData.Split(';');
             if (!IsConnect)
             {
                 return (false);
@@ -65,23 +65,23 @@ namespace CODE
             OleDbCommand OleCom = new OleDbCommand();
             OleCom.Connection = conn;
             DateTime tm;
-            for (int i = 0; i < tp1.Length; i++)
+            for (int i = 0; i < Values.Length; i++)
             {
             // OleDb binds '?' markers by position, so the "@p" names are labels only and parameter
             // order must match the column order.
             mysql = mysql + "?,";
-            switch (tp[i])
+            switch (FieldTypes[i])
             {
                 case "Time":
                     // Only an invariant-culture date becomes a Date parameter; anything else is
                     // passed as text and left for the database to convert.
-                    if (DateTime.TryParse(tp1[i], CultureInfo.InvariantCulture, DateTimeStyles.None, out tm))
+                    if (DateTime.TryParse(Values[i], CultureInfo.InvariantCulture, DateTimeStyles.None, out tm))
                         OleCom.Parameters.Add("@p" + i, OleDbType.Date).Value = tm;
                     else
-                        OleCom.Parameters.AddWithValue("@p" + i, tp1[i]);
+                        OleCom.Parameters.AddWithValue("@p" + i, Values[i]);
                     break;
                 default:
-                    OleCom.Parameters.AddWithValue("@p" + i, tp1[i]);
+                    OleCom.Parameters.AddWithValue("@p" + i, Values[i]);
                     break;
             }//-switch
             }//----for;
