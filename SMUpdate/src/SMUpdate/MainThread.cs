@@ -246,7 +246,7 @@ namespace SMUpdate
                             ReadWebDelayCount++;
                             if (ReadWebDelayCount >= 60) ReadWebDelayCount = 0;
                         }
-                        if (Step ==00)
+                        if (Step == 0)
                         {
                             if (DateTime.Now.Hour == 1)
                             {
