@@ -18,6 +18,10 @@ namespace Privinix
         public OneTcpUser(Socket InSocket)
         {
             MySocket = InSocket;
+        }
+        // Reading starts once the owner has subscribed, so a client's first message is not lost.
+        public void StartReceive()
+        {
             // Every read takes up to 1024 bytes; a message longer than that arrives split across
             // several events, each with the bytes received.
             MySocket.BeginReceive(ByteData, 0, ByteData.Length, SocketFlags.None, new AsyncCallback(OnReceive), MySocket);

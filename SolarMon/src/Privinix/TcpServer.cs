@@ -70,6 +70,7 @@ namespace Privinix
                 TempUser.RemoveMeEvent += new RemoveMeDelagte(TempUser_RemoveMeEvent);
                 //List加入TCPclient
                 lock (AllUser) AllUser.Add(TempUser);
+                TempUser.StartReceive();
 
                 Console.Write("User Connected.");
             }
